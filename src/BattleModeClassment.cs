@@ -1,0 +1,96 @@
+using Steamworks;
+using System.Collections.Generic;
+using TMPro;
+using Unity.Netcode;
+using UnityEngine;
+using UnityEngine.UI;
+using Steamworks.Data;
+using FMODUnity;
+
+/// <summary>
+/// Builds one scoreboard entry per lobby member and counts kills. The first player to reach five
+/// kills ends the battle.
+/// </summary>
+public class BattleModeClassment : NetworkBehaviour
+{
+    [SerializeField] private GameObject playerPrefab;
+    public Animator animator;
+    [SerializeField] private List<int> kill = new List<int>();
+
+    [SerializeField] private List<imageactualiser> playerInfo = new List<imageactualiser>();
+    [SerializeField] private FMODUnity.EventReference killSound;
+
+    async void Start()
+    {
+        Lobby? targetLobby = LobbyManager.Instance.CurrentLobby;
+        _ = Unity.Netcode.NetworkManager.Singleton.ConnectedClientsList;
+
+        // kill and playerInfo get one entry per member in lobby order. UpdateKillUI indexes them
+        // by position in ConnectedClientsList, so both orders are assumed to match.
+        foreach (var member in targetLobby.Value.Members)
+        {
+            GameObject delta = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
+            delta.transform.parent = transform;
+
+            delta.transform.Find("PlayerName").GetComponent<TMP_Text>().text = member.Name;
+            playerInfo.Add(delta.GetComponent<imageactualiser>());
+            kill.Add(0);
+
+            // Awaiting inside the loop fetches avatars one at a time, so each next entry is
+            // created only after the previous avatar returns.
+            var wierdSquareAssMothefucker = await member.GetLargeAvatarAsync();
+
+            if (wierdSquareAssMothefucker != null)
+            {
+                var avatare = (Steamworks.Data.Image)wierdSquareAssMothefucker;
+                // The Steam avatar bytes are loaded raw as RGBA at the avatar's own width and
+                // height.
+                Texture2D texture = new Texture2D((int)avatare.Width, (int)avatare.Height, TextureFormat.RGBA32, false);
+                texture.LoadRawTextureData(avatare.Data);
+                texture.Apply();
+                delta.GetComponentInChildren<RawImage>().texture = texture;
+                delta.GetComponentInChildren<imageactualiser>().playerPseudo = member.Name;
+            }
+        }
+    }
+
+    public void UpdateKillUI(ulong id)
+    {
+        Debug.Log("UpdateKillUI called with id: " + id);
+
+        IReadOnlyList<NetworkClient> clients = NetworkManager.Singleton.ConnectedClientsList;
+
+        for (int i = 0; i < clients.Count; i++)
+        {
+            if (clients[i].ClientId == id)
+            {
+                kill[i]++;
+                playerInfo[i].kill.text = kill[i].ToString();
+                playerInfo[i].killAnimator.SetTrigger("Kill");
+
+                for(int j =0; j<playerInfo.Count; j++)
+                {
+                    // Every entry's killer icon now shows the scorer's avatar.
+                    playerInfo[j].playerKiller.texture = playerInfo[i].playerico.texture;
+                }
+
+                // At 5 kills the match ends and the counts and entries go to the end screen.
+                if (kill[i] >= 5)
+                {
+                    GamemodeManager.Instance.TriggerEndMenu(null);
+                    FindFirstObjectByType<EndOfBattle>().LoadEndScreen(kill , playerInfo);
+                    break;
+                }
+                break;
+            }
+        }
+
+        // The kill sound plays only on the client whose id scored.
+        if (id == NetworkManager.Singleton.LocalClientId)
+        {
+            // Jouer le son de kill
+            AudioManager.instance.PlayOneShot(killSound, new Vector3(0, 0, 0));
+        }
+
+    }
+}
