@@ -219,7 +219,7 @@ public class PlayerHP : MonoBehaviour
             // DeathCondition, if the scene has one.
             if (GamemodeManager.Instance.modeName == "Survival")
             {
-                GamemodeManager.Instance.TriggerEndMenu();
+                GamemodeManager.Instance.TriggerEndMenu(carData);
             }
             else
             {

@@ -1,0 +1,7 @@
+/// <summary>
+/// Takes a colour id of a SmokeColorCollection.
+/// </summary>
+public interface ISmokeColorReceiver
+{
+    void ApplyColorFromCollection(string _colorId);
+}

@@ -1,0 +1,10 @@
+namespace Kart
+{
+    /// <summary>
+    /// Takes a colour id of a TrailColorCollection.
+    /// </summary>
+    public interface ITrailColorReceiver
+    {
+        void ApplyColorFromCollection(string _idColor);
+    }
+}

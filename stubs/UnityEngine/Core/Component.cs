@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine (core module): Component, Behaviour and MonoBehaviour (enabled state, coroutines, Invoke).
+using System;
+using System.Collections;
+using Stubs;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        [NonSerialized] internal GameObject go;
+
+        public GameObject gameObject => go;
+        public Transform transform => go?.tr;
+        public string tag { get => go.tag; set => go.tag = value; }
+        public bool CompareTag(string tag) => go.CompareTag(tag);
+
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public T GetComponentInChildren<T>() => go.tr.FindInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => go.tr.FindInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.tr.FindAllInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.tr.FindAllInChildren<T>(includeInactive);
+        public T GetComponentInParent<T>() => go.tr.FindInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => go.tr.FindInParent<T>(includeInactive);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
+    }
+
+    public class Behaviour : Component
+    {
+        [NonSerialized] internal bool enabledFlag = true;
+
+        public bool enabled
+        {
+            get => enabledFlag;
+            set { if (enabledFlag == value) return; enabledFlag = value; Engine.Refresh(this); }
+        }
+        public bool isActiveAndEnabled => enabledFlag && go != null && go.activeInHierarchy && !destroyed;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        [NonSerialized] internal bool awoken, enabledCalled, started;
+
+        public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
+        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine, null);
+        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, null, routine);
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
+
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
+        public void CancelInvoke() => Invokes.Cancel(this, null);
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
+    }
+}

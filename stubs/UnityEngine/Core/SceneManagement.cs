@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine (core module): SceneManager over scenes the host registers (no scene files), Scene, LoadSceneMode.
+using System;
+using Stubs;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        internal readonly SceneData data;
+        internal Scene(SceneData data) { this.data = data; }
+        public string name => data?.name;
+        public int buildIndex => data?.buildIndex ?? -1;
+        public bool isLoaded => data != null && data.loaded;
+        public bool IsValid() => data != null;
+    }
+
+    public static class SceneManager
+    {
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
+
+        public static Scene GetActiveScene() => new Scene(SceneData.Active);
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.Load(Scenes.Find(sceneName, -1), mode);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.Load(Scenes.Find(null, sceneBuildIndex), mode);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.LoadAsync(Scenes.Find(sceneName, -1), mode);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.LoadAsync(Scenes.Find(null, sceneBuildIndex), mode);
+
+        internal static void ClearEvents() { sceneLoaded = null; activeSceneChanged = null; }
+        internal static void RaiseLoaded(Scene s, LoadSceneMode m) => sceneLoaded?.Invoke(s, m);
+        internal static void RaiseActiveChanged(Scene a, Scene b) => activeSceneChanged?.Invoke(a, b);
+    }
+}
