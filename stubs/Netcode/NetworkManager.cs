@@ -131,7 +131,6 @@ namespace Unity.Netcode
         public NetworkObject PlayerObject;
     }
 
-    [Serializable]
     public class NetworkConfig
     {
         public bool ConnectionApproval;

@@ -14,6 +14,7 @@ namespace Unity.Netcode
         [NonSerialized] internal bool IsSceneObject;
         [NonSerialized] internal bool DestroyWithScene;
         [NonSerialized] NetworkManager manager;
+        [NonSerialized] List<NetworkBehaviour> behaviours;
 
         public bool IsSpawned => spawned;
         public ulong NetworkObjectId => id;
@@ -48,7 +49,11 @@ namespace Unity.Netcode
             DestroyWithScene = sceneObject || destroyWithScene;
             spawned = true;
             nm.SpawnManager.SpawnedObjects[id] = this;
-            foreach (var b in Behaviours()) b.OnNetworkSpawn();
+            // The NetworkBehaviours this object spawns (not those under a nested NetworkObject), kept for despawn.
+            behaviours = new List<NetworkBehaviour>();
+            foreach (var b in GetComponentsInChildren<NetworkBehaviour>(true))
+                if (b.NetworkObject == this) behaviours.Add(b);
+            foreach (var b in behaviours) b.OnNetworkSpawn();
             return true;
         }
 
@@ -56,7 +61,7 @@ namespace Unity.Netcode
         {
             if (!spawned || !manager.IsServer)
             {
-                Debug.LogWarning($"[Netcode] {name}: only the server can despawn a spawned object.");
+                Debug.LogWarning($"[Netcode] {name}: not spawned, or not the server: cannot despawn.");
                 return;
             }
             DespawnInternal(destroy);
@@ -67,8 +72,8 @@ namespace Unity.Netcode
             spawned = false;
             manager.SpawnManager.SpawnedObjects.Remove(id);
             foreach (var c in manager.ConnectedClientsList)
-                if (c.PlayerObject == this) c.PlayerObject = null;
-            foreach (var b in Behaviours()) b.OnNetworkDespawn();
+                if (ReferenceEquals(c.PlayerObject, this)) c.PlayerObject = null;
+            foreach (var b in behaviours) b.OnNetworkDespawn();
             if (destroy) Destroy(gameObject);
         }
 
@@ -76,14 +81,6 @@ namespace Unity.Netcode
         void OnDestroy()
         {
             if (spawned) DespawnInternal(false);
-        }
-
-        List<NetworkBehaviour> Behaviours()
-        {
-            var list = new List<NetworkBehaviour>();
-            foreach (var b in GetComponentsInChildren<NetworkBehaviour>(true))
-                if (b.NetworkObject == this) list.Add(b);
-            return list;
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (core module): Application (save folder from PERSISTENT_DATA_PATH, Quit seen by the host).
+// Stand-in for UnityEngine (core module): Application (save folder from PERSISTENT_DATA_PATH; Quit sends OnApplicationQuit and is seen by the host).
 using System;
 using System.IO;
 
@@ -17,6 +17,11 @@ namespace UnityEngine
                 return p;
             }
         }
-        public static void Quit() => Stubs.Host.QuitRequested = true;
+        public static void Quit()
+        {
+            if (Stubs.Host.QuitRequested) return;
+            Stubs.Host.QuitRequested = true;
+            Stubs.Engine.SendToAll("OnApplicationQuit");
+        }
     }
 }

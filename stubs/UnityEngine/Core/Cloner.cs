@@ -42,6 +42,7 @@ namespace Stubs
             {
                 (a as ISerializationCallbackReceiver)?.OnBeforeSerialize();
                 CopyFields(a, b, map);
+                FillNulls(b);
                 (b as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             }
             g.name = srcGo.name + "(Clone)";
@@ -83,6 +84,29 @@ namespace Stubs
             return g;
         }
 
+        // Unity's serializer never leaves a serialized field of a game type null: a string is "", a list
+        // or an array is empty and a [Serializable] class gets an instance, filled the same way.
+        internal static void FillNulls(object obj, int depth = 0)
+        {
+            if (obj.GetType().Assembly == stubs || depth > 7) return;
+            foreach (var f in Plan(obj.GetType()))
+            {
+                var t = f.FieldType;
+                bool nested = !t.IsValueType && !typeof(Object).IsAssignableFrom(t) && UserSerializable(t);
+                var v = f.GetValue(obj);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                    else if (nested) v = New(t);
+                    else continue;
+                    f.SetValue(obj, v);
+                }
+                if (nested) FillNulls(v, depth + 1);
+            }
+        }
+
         static object New(Type t) =>
             t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
@@ -106,7 +130,7 @@ namespace Stubs
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (allowContainer && t.IsArray && t.GetArrayRank() == 1) return Serializable(t.GetElementType(), false);
             if (allowContainer && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0], false);
-            if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsArray || t.IsGenericTypeDefinition) return false;
+            if (typeof(Delegate).IsAssignableFrom(t) || typeof(YieldInstruction).IsAssignableFrom(t) || t.IsInterface || t.IsArray || t.IsGenericTypeDefinition) return false;
             return t.Assembly == stubs || UserSerializable(t);
         }
 
@@ -135,7 +159,7 @@ namespace Stubs
             if (t.IsPrimitive || t.IsEnum) return v;
             if (t.IsValueType)
             {
-                if (Plain(t)) return v;
+                if (t.Assembly == stubs || Plain(t)) return v;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) f.SetValue(v, Copy(f.GetValue(v), map));
                 return v;
             }

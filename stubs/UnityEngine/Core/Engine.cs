@@ -12,7 +12,6 @@ namespace Stubs
     {
         internal string name;
         internal int buildIndex;
-        internal bool loaded = true;
         internal static SceneData Active = new SceneData { name = "", buildIndex = -1 }, Loading;
         internal static readonly SceneData DontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
         internal static SceneData ForNewObjects => Loading ?? Active;
@@ -156,6 +155,7 @@ namespace Stubs
             deltaTime = dt * Time.timeScale;
             time += deltaTime;
 
+            ProcessDestroys();
             RunStarts();
             Host.RunNextFrameActions();
 
@@ -210,6 +210,12 @@ namespace Stubs
                 var m = pick(Messages.Of(mb.GetType()));
                 if (m != null) Messages.Call(mb, m);
             }
+        }
+
+        internal static void SendToAll(string message)
+        {
+            foreach (var mb in behaviours.ToArray())
+                if (!mb.destroyed) Messages.Call(mb, Messages.Find(mb.GetType(), message, 0));
         }
 
         // ---- destroy ----
@@ -294,8 +300,6 @@ namespace Stubs
         {
             foreach (var go in objects.ToArray())
                 if (!go.destroyed && go.tr.parentTr == null && which(go)) DestroyNow(go);
-            behaviours.RemoveAll(b => b.destroyed);
-            objects.RemoveAll(o => o.destroyed);
         }
 
         internal static void ResetAll()
@@ -303,7 +307,8 @@ namespace Stubs
             toDestroy.Clear();
             pending.Clear();
             suspended = 0;
-            DestroyScene(go => true);
+            for (int i = 0; i < 4 && objects.Count > 0; i++) { DestroyScene(go => true); objects.RemoveAll(o => o.destroyed); }
+            foreach (var go in objects) go.destroyed = true;
             objects.Clear();
             behaviours.Clear();
             Coroutines.Clear();
@@ -388,8 +393,7 @@ namespace Stubs
             var scene = new SceneData { name = e.name, buildIndex = registered.IndexOf(e) };
             if (mode == LoadSceneMode.Single)
             {
-                Engine.DestroyScene(go => go.sceneData != SceneData.DontDestroy);
-                if (old != null) old.loaded = false;
+                Engine.DestroyScene(go => go.sceneData != null && go.sceneData != SceneData.DontDestroy);
                 SceneData.Active = scene;
             }
             var outer = SceneData.Loading;

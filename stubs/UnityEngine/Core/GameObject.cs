@@ -14,7 +14,6 @@ namespace UnityEngine
         [NonSerialized] internal int layerIndex;
         [NonSerialized] internal SceneData sceneData;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, null) { }
         public GameObject(string name, params Type[] components) : this(name, false, components) { }
         internal GameObject(string name, bool prefab, Type[] types, bool rect = false)
@@ -51,6 +50,7 @@ namespace UnityEngine
             if (componentType == typeof(RectTransform)) return tr as RectTransform ?? tr.BecomeRect();
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.go = this;
+            Cloner.FillNulls(c);
             components.Add(c);
             Engine.OnComponentAdded(c);
             return c;

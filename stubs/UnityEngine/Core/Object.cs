@@ -36,7 +36,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) { if (obj) Engine.ScheduleDestroy(obj, t); }
-        public static void DestroyImmediate(Object obj) { if (obj) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false, null, null);
@@ -60,10 +59,9 @@ namespace UnityEngine
                 if (best == null || o.instanceId < best.instanceId) best = o;
             return best;
         }
-        public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
+        public static T FindAnyObjectByType<T>() where T : Object
         {
-            var l = Engine.FindAll<T>(findObjectsInactive == FindObjectsInactive.Include);
+            var l = Engine.FindAll<T>(false);
             return l.Count > 0 ? l[0] : null;
         }
     }

@@ -130,7 +130,6 @@ namespace UnityEngine
         public void SetSiblingIndex(int index)
         {
             if (parentTr == null) { Engine.SetRootIndex(this, index); return; }
-            children.Remove(this);
             parentTr.children.Remove(this);
             parentTr.children.Insert(Math.Clamp(index, 0, parentTr.children.Count), this);
         }

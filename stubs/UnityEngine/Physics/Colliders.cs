@@ -29,7 +29,7 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            Vector3 d = ray.direction.normalized;
+            Vector3 d = ray.direction;
             if (!enabled || !Cast(ray.origin, d, maxDistance, out float t, out Vector3 n)) return false;
             hitInfo = new RaycastHit { point = ray.origin + d * t, normal = n, distance = t, collider = this };
             return true;
