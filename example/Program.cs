@@ -23,19 +23,9 @@ public static class Program
         if (Array.IndexOf(args, "--log") < 0)
             Console.SetOut(TextWriter.Null);
         KartScenes.Register();
-        UnityEngine.SceneManagement.SceneManager.LoadScene(KartScenes.Menu);
-        Host.Step();
-
-        Click("TimeTrial");
-        Click(KartScenes.Map);
-        Click("Start");
-        output.WriteLine("Mode: " + GamemodeManager.Instance.modeName + ", map: " + GamemodeManager.Instance.GetMapName());
-
-        // Until the map is loaded and the countdown animation has been started.
-        for (int frame = 0; frame < 120 && !CountdownStarted(); frame++)
-            Host.Step();
-        if (!CountdownStarted())
+        if (!StartSolo("TimeTrial"))
             return Fail("the countdown never started");
+        output.WriteLine("Mode: " + GamemodeManager.Instance.modeName + ", map: " + GamemodeManager.Instance.GetMapName());
         PlayCountdown();
 
         CarData car = Object.FindFirstObjectByType<CarData>();
@@ -63,14 +53,30 @@ public static class Program
         return 0;
     }
 
-    static void Click(string button)
+    /// <summary>
+    /// From the main menu: clicks the mode, the map and Start, then steps until the map is loaded
+    /// and its countdown animation has been started. False if it never starts.
+    /// </summary>
+    public static bool StartSolo(string modeButton)
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(KartScenes.Menu);
+        Host.Step();
+        Click(modeButton);
+        Click(KartScenes.Map);
+        Click("Start");
+        for (int frame = 0; frame < 120 && !CountdownStarted(); frame++)
+            Host.Step();
+        return CountdownStarted();
+    }
+
+    public static void Click(string button)
     {
         if (!Host.Click(GameObject.Find(button).GetComponent<Button>()))
             throw new InvalidOperationException("cannot click " + button);
         Host.Step();
     }
 
-    static bool CountdownStarted()
+    public static bool CountdownStarted()
     {
         Speedometer speedometer = Object.FindAnyObjectByType<Speedometer>();
         return speedometer != null && Host.AnimatorTriggers(speedometer.GetComponent<Animator>()).Contains("CountdownStart");
