@@ -215,9 +215,6 @@ public class AchievementManager : MonoBehaviour
 
         // Saved after validation so the file holds the new flags.
         SaveAchievements();
-
-        // Cleared here; ShowAchievements sets it again.
-        needToShowReward = false;
     }
 
     
@@ -480,5 +477,7 @@ public class AchievementManager : MonoBehaviour
         // Uses the index from the latest ShowAchievements; without a skin lock it keeps its
         // previous value, initially 0.
         skinreward.GetComponent<SkinsData>().LoadRewardPreview(skinIndex);
+        // Cleared once the reward is shown; ShowAchievements sets it again.
+        needToShowReward = false;
     }
 }

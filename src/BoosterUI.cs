@@ -50,7 +50,7 @@ public class BoosterUI : MonoBehaviour
         UpdateDisplay();
 
         speedoBase.gameObject.SetActive(true);
-        speedoFailure.gameObject.SetActive(false);
+        speedoSuccess.gameObject.SetActive(false);
         speedoFailure.gameObject.SetActive(false);
         boostText.gameObject.SetActive(true);
         boostTextSuccess.gameObject.SetActive(false);

@@ -163,7 +163,7 @@ public class CarAttack : NetworkBehaviour
             if (distance < 0.325f)
                 distance = 1f;
 
-            if (distance > 0.6f)
+            else if (distance > 0.6f)
 				distance = 0.1f;
 
 			float forcerInv = dragForce * (1 - distance);

@@ -662,7 +662,7 @@ public class CarController : NetworkBehaviour
 
             if (!Physics.Raycast(transform.position, Vector3.down, raycastdistSolo, groundLayer))
             {
-                if (Mathf.Abs(rb.linearVelocity.x) > maxSideVelocity)
+                if (Mathf.Abs(transform.InverseTransformDirection(rb.linearVelocity).x) > maxSideVelocity)
                 {
                     Vector3 localVelocity = transform.InverseTransformDirection(rb.linearVelocity);
 

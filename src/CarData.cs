@@ -167,7 +167,7 @@ public class CarData : NetworkBehaviour
 
                     haveFinishedLevel = true;
                     GameData.Instance.playerfinishCount++;
-                    FindAnyObjectByType<EndOfLevelSurvival>().ActualiseEndScore(FindAnyObjectByType<SurvivalScoreCalculator>().scoreAmount);
+                    GamemodeManager.Instance.TriggerEndMenu(this);
                     GetComponent<CarController>().enabled = false;
                     GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
                 }
@@ -225,7 +225,7 @@ public class CarData : NetworkBehaviour
         if(collision.gameObject.tag == "OutMap" && IsOwner)
         {
             FindAnyObjectByType<DeathCondition>().TriggerDeath();
-            FindAnyObjectByType<CarController>().rb.linearVelocity = Vector3.zero;
+            GetComponent<CarController>().rb.linearVelocity = Vector3.zero;
             if(GamemodeManager.Instance.modeName == "Survival")
             {
                 RemoveHP(1);

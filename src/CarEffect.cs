@@ -22,9 +22,9 @@ public class CarEffect : NetworkBehaviour
     {
         for (int i = 0; i < wheelMesh.Length; i++)
         {
-            // Each frame adds speed × fixedDeltaTime × wheelRotationSpeed degrees around the
+            // Each frame adds speed × deltaTime × wheelRotationSpeed degrees around the
             // wheel's local X, using only the speed magnitude.
-            wheelMesh[i].rotation *= Quaternion.Euler(Time.fixedDeltaTime * rb.linearVelocity.magnitude * wheelRotationSpeed, 0, 0);
+            wheelMesh[i].rotation *= Quaternion.Euler(Time.deltaTime * rb.linearVelocity.magnitude * wheelRotationSpeed, 0, 0);
         }
     }
 }

@@ -89,6 +89,7 @@ public class EndOfBattle : MonoBehaviour
                     client.PlayerObject.Despawn();
                 }
             }
+            allUI.Despawn();
         }
 
         //restart the gamemod as client and server

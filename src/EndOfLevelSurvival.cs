@@ -70,7 +70,7 @@ public class EndOfLevelSurvival : NetworkBehaviour
                 if (transform.Find("Wait"))
                 {
                     transform.Find("Wait").gameObject.SetActive(true);
-                    scoreView = transform.Find("Wait").Find("Text_Time").gameObject;
+                    scoreView = transform.Find("Wait").Find("Text_Score").gameObject;
                     int numberScore = Mathf.RoundToInt(score);
                     scoreView.GetComponent<TMP_Text>().text = numberScore.ToString("D6"); ;
                 }

@@ -101,7 +101,7 @@ public class FX_Manager : MonoBehaviour, ISerializationCallbackReceiver
 
     private void PreWarmPools()
     {
-        foreach (FX_Entry entry in library.entries)
+        foreach (FX_Entry entry in _entriesLibrary.Values)
         {
             if (entry == null || entry.key == null || entry.prefab == null)
                 continue;

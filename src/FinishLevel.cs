@@ -142,7 +142,7 @@ public class FinishLevel : NetworkBehaviour
         }
         
         // Scale banner
-        float bannerSize = Vector3.Distance(finalLineRight, position);
+        float bannerSize = Vector3.Distance(finalLineRight, (finalLineRight + finalLineLeft) / 2);
         // bannerSize is half the line width, so the Background spans the whole line. Limits 10
         // apart give bannerSize 5; with a sprite 2 wide, the scale is 5 / 2 * 2 = 5. The Mask gets
         // half that scale.

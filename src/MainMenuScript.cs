@@ -151,6 +151,7 @@ public class MainMenuScript : NetworkBehaviour {
 
             if (!IsLobbyMember(steamId) || IsSteamIdBoundToOtherClient(steamId, request.ClientNetworkId)) {
                 Debug.LogWarning($"SteamId {steamId} refusé pour le ClientId {request.ClientNetworkId}");
+                response.Approved = false;
                 return;
             }
 

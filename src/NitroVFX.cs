@@ -254,7 +254,7 @@ public class NitroVFX : MonoBehaviour
 
         if (fxInstance is VisualEffectInstance vfx)
         {
-            // Resets the base size on every call, and this runs on every idle frame.
+            // Resets the base size on every call, and this runs on every idle frame without a pulse.
             currentBaseX = MIN_SCALE_X;
             currentBaseY = MIN_SCALE_Y;
 
@@ -537,7 +537,8 @@ public class NitroVFX : MonoBehaviour
         // ==========================================================
 
         EnsureNitroVFXStarted();
-        SetCoreIdle();
+        // A running tier pulse owns the size until it ends.
+        if (pulseRoutine == null) SetCoreIdle();
 
         SetState(
             NitroVisualState.IDLE

@@ -339,6 +339,8 @@ public class SmokeVFX : MonoBehaviour, ISmokeColorReceiver
                 vfx.SetVector3(carFrameDelta, smoothedSpawnFrameDelta);
 
                 vfx.SetFloat(followStrengthString, followStrength);
+                vfx.SetFloat(followTimeString, _followTime);
+                vfx.SetFloat(SmokeAmount, currentSmokeAmount);
 
                 // Colours are sent every frame, so an instance spawned after a colour change still
                 // gets the current set.

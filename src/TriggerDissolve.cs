@@ -21,6 +21,8 @@ public class TriggerDissolve : NetworkBehaviour
     void Awake()
     {
         _collider = GetComponent<Collider>();
+        rend = GetComponent<Renderer>();
+        block = new MaterialPropertyBlock();
     }
 
     void Update()
@@ -35,6 +37,7 @@ public class TriggerDissolve : NetworkBehaviour
             if (timer < 1)
             {
                 timer += Time.deltaTime;
+                SetDissolve(timer);
             }
             else if (IsServer)
             {

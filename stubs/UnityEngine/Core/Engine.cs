@@ -260,16 +260,22 @@ namespace Stubs
             }
         }
 
+        static readonly HashSet<GameObject> dying = new HashSet<GameObject>();
+
+        // As in Unity, the components of a dying object are still found while its OnDestroy
+        // messages run; they are gone once the whole tree is done.
         static void DestroyTree(GameObject go)
         {
-            if (go.destroyed) return;
-            foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyComponent(c);
+            if (go.destroyed || !dying.Add(go)) return;
+            var comps = go.components.ToArray();
+            foreach (var c in comps) if (!(c is Transform)) DestroyComponent(c, false);
             foreach (var ch in go.tr.children.ToArray()) DestroyTree(ch.go);
-            go.tr.destroyed = true;
+            foreach (var c in comps) c.destroyed = true;
             go.destroyed = true;
+            dying.Remove(go);
         }
 
-        static void DestroyComponent(Component c)
+        static void DestroyComponent(Component c, bool mark = true)
         {
             if (c.destroyed) return;
             if (c is MonoBehaviour mb)
@@ -280,7 +286,7 @@ namespace Stubs
                 Coroutines.StopAll(mb);
                 Invokes.Cancel(mb, null);
             }
-            c.destroyed = true;
+            if (mark) c.destroyed = true;
         }
 
         internal static void DontDestroyOnLoad(Object target)

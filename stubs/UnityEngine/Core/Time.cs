@@ -6,6 +6,7 @@ namespace UnityEngine
     public static class Time
     {
         static float scale = 1f;
+        static Time() { Host.OnReset += () => scale = 1f; }
         public static float deltaTime => Engine.inFixed ? fixedDeltaTime : Engine.deltaTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float unscaledDeltaTime => Engine.unscaledDeltaTime;

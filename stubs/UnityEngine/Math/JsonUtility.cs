@@ -18,9 +18,7 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly ConcurrentDictionary<Type, FieldInfo[]> fieldCache = new ConcurrentDictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj, bool prettyPrint = false)
         {
             if (obj == null) return "";
             var buffer = new ArrayBufferWriter<byte>();
