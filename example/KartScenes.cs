@@ -100,7 +100,7 @@ public static class KartScenes
         GameObject music = new GameObject("Music", typeof(StudioEventEmitter));
         music.tag = "Music";
         music.GetComponent<StudioEventEmitter>().EventReference = Sound("Music");
-        music.GetComponent<StudioEventEmitter>().Play();
+        music.GetComponent<StudioEventEmitter>().PlayEvent = EmitterGameEvent.ObjectStart;
 
         GameObject spawn = new GameObject("Spawn");
         GameObject spawner = new GameObject("CharacterSpawner", typeof(NetworkObject), typeof(CharacterSpawner));
@@ -216,6 +216,7 @@ public static class KartScenes
         car.AddComponent<CameraAsgnier>().enabled = false;
         StudioEventEmitter engine = car.AddComponent<StudioEventEmitter>();
         engine.EventReference = Sound("Engine");
+        engine.PlayEvent = EmitterGameEvent.ObjectStart;
         StudioEventEmitter drift = car.AddComponent<StudioEventEmitter>();
         drift.EventReference = Sound("Drift");
 

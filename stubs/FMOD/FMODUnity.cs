@@ -41,9 +41,12 @@ namespace FMODUnity
         public static FMOD.ATTRIBUTES_3D To3DAttributes(Vector3 pos) => new FMOD.ATTRIBUTES_3D { position = pos };
     }
 
+    public enum EmitterGameEvent { None, ObjectStart }
+
     public class StudioEventEmitter : MonoBehaviour
     {
         public EventReference EventReference;
+        public EmitterGameEvent PlayEvent;
 
         [NonSerialized] EventInstance instance;
         [NonSerialized] Dictionary<string, float> parameters;
@@ -76,6 +79,12 @@ namespace FMODUnity
         {
             (parameters ??= new Dictionary<string, float>())[name] = value;
             instance.setParameterByName(name, value);
+        }
+
+        // The Play Event setting: ObjectStart plays the event when its object starts.
+        void Start()
+        {
+            if (PlayEvent == EmitterGameEvent.ObjectStart) Play();
         }
 
         // The sound goes with its object.

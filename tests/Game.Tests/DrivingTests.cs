@@ -275,8 +275,7 @@ public class DrivingTests : GameTest
     {
         Drive();
         StudioEventEmitter engine = car.GetComponent<CarAudio>().Get<StudioEventEmitter>("emitter"), drift = car.GetComponent<CarAudio>().Get<StudioEventEmitter>("driftEmitter");
-        // The prefab's engine emitter plays from its object's start (its Play Event, which the stand-in leaves to the host).
-        engine.Play();
+        Assert.True(engine.IsPlaying());
         Accelerate(1f);
         Assert.Equal(13600, Timeline(engine));
         Assert.Equal(1f, Param(engine, "Accelerate"));
