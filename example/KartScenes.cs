@@ -139,7 +139,7 @@ public static class KartScenes
     }
 
     /// <summary>The "UI" canvas: speedometer with its countdown animator, timer, HP and boost gauges.</summary>
-    static void MakeHud()
+    public static void MakeHud()
     {
         GameObject ui = new GameObject("UI", typeof(Canvas));
         GameObject speedometer = ui.Child("Speedometer", typeof(Animator), typeof(Speedometer), typeof(AnimatorEventGameUI));

@@ -121,20 +121,7 @@ public class BattleTests : GameTest
             explosion.SetActive(false);
         }
 
-        GameObject ui = new GameObject("UI", typeof(Canvas));
-        GameObject speedometer = ui.Child("Speedometer", typeof(Animator), typeof(Speedometer), typeof(AnimatorEventGameUI));
-        speedometer.GetComponent<AnimatorEventGameUI>()
-            .Set("countdownNumber", KartScenes.Sound("CountdownNumber")).Set("countdownGo", KartScenes.Sound("CountdownGo"));
-        foreach (string gauge in new[] { "HP_Gauge_BG", "HP_Gauge", "Speedo_Base", "Boost_Gauge", "Boost_Wheel", "Boost_Text",
-            "Boost_Text_Success", "Boost_Text_Failure", "Boost_Wheel_Success", "Boost_Wheel_Failure" })
-        {
-            ui.Child(gauge, typeof(Image));
-        }
-        ui.Child("PlayerHP", typeof(PlayerHP));
-        ui.Child("BoosterUI", typeof(BoosterUI));
-        ui.Child("NitroVFX", typeof(NitroVFX));
-        GameObject loading = new GameObject("LoadingScreen", typeof(Canvas), typeof(LoaddingScreenManager));
-        loading.GetComponent<LoaddingScreenManager>().LoadingCanvas = loading.GetComponent<Canvas>();
+        KartScenes.MakeHud();
     }
 
     static void Hole(string tag, Vector3 position, float size)
