@@ -17,7 +17,7 @@ namespace FMOD.Studio
 {
     public enum PLAYBACK_STATE { PLAYING, STOPPED }
 
-    public enum STOP_MODE { ALLOWFADEOUT, IMMEDIATE }
+    public enum STOP_MODE { ALLOWFADEOUT }
 
     internal class EventState
     {
@@ -56,7 +56,7 @@ namespace FMOD.Studio
         }
 
         public RESULT setVolume(float volume) => Do(s => s.Volume = volume);
-        public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) => Do(s => s.Parameters[name] = value);
+        public RESULT setParameterByName(string name, float value) => Do(s => s.Parameters[name] = value);
         public RESULT setTimelinePosition(int position) => Do(s => s.TimelinePosition = position);
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) => Result;
 

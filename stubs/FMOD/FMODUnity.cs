@@ -75,7 +75,7 @@ namespace FMODUnity
             return state == PLAYBACK_STATE.PLAYING;
         }
 
-        public void SetParameter(string name, float value, bool ignoreseekspeed = false)
+        public void SetParameter(string name, float value)
         {
             (parameters ??= new Dictionary<string, float>())[name] = value;
             instance.setParameterByName(name, value);

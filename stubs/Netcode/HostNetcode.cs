@@ -1,5 +1,4 @@
-// Stand-in host calls for Netcode for GameObjects: remote clients connecting (through approval) and leaving,
-// acting as another client id, and what this process connected toward when it started as a client.
+// Stand-in host calls for Netcode for GameObjects: remote clients connecting (through approval) and leaving, acting as another client id, and what this process connected toward when it started as a client.
 using Unity.Netcode;
 using UnityEngine;
 
@@ -28,7 +27,6 @@ namespace Stubs
                 }
             }
             nm.AddClient(clientId);
-            nm.RaiseClientConnected(clientId);
             return true;
         }
 

@@ -1,5 +1,4 @@
-// Stand-in for Unity Netcode for GameObjects (NetworkManager): one process that is the host (server and client 0),
-// or a client of someone else; keeps the connected clients, runs connection approval, owns the spawn and scene managers.
+// Stand-in for Unity Netcode for GameObjects (NetworkManager): one process that is the host (server and client 0), or a client of someone else; keeps the connected clients, runs connection approval, owns the spawn and scene managers.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -18,7 +17,6 @@ namespace Unity.Netcode
 
         public NetworkConfig NetworkConfig = new NetworkConfig();
         public Action<ConnectionApprovalRequest, ConnectionApprovalResponse> ConnectionApprovalCallback;
-        public event Action<ulong> OnClientConnectedCallback;
 
         public bool IsListening { get; private set; }
         public bool IsServer { get; private set; }
@@ -59,7 +57,6 @@ namespace Unity.Netcode
         }
 
         public bool StartHost() => Begin(true, true, ServerClientId);
-        public bool StartServer() => Begin(true, false, ServerClientId);
 
         // Here a client is always a client of another process: the server (the transport's target) gives it id 1,
         // as a host gives its first remote client.
@@ -86,7 +83,6 @@ namespace Unity.Netcode
             SpawnManager.NextId = 1;
             if (client) AddClient(localId);
             SpawnSceneObjects();
-            if (client) OnClientConnectedCallback?.Invoke(localId);
             return true;
         }
 
@@ -114,8 +110,6 @@ namespace Unity.Netcode
         {
             if (ConnectedClients.Remove(id, out var c)) clientList.Remove(c);
         }
-
-        internal void RaiseClientConnected(ulong id) => OnClientConnectedCallback?.Invoke(id);
 
         // Spawns the loaded scenes' NetworkObjects that are not spawned yet, owned by the server.
         internal void SpawnSceneObjects()

@@ -1,5 +1,4 @@
-// Stand-in for Unity Netcode for GameObjects (NetworkObject, NetworkBehaviour, RPCs, NetworkVariable): spawn state,
-// ids and ownership kept here; RPC methods are ordinary methods, so a call runs its body in this one process.
+// Stand-in for Unity Netcode for GameObjects (NetworkObject, NetworkBehaviour, RPCs, NetworkVariable): spawn state, ids and ownership kept here; RPC methods are ordinary methods, so a call runs its body in this one process.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,9 +22,9 @@ namespace Unity.Netcode
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(NetworkManager.ServerClientId, false, destroyWithScene);
 
-        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false)
+        public void SpawnAsPlayerObject(ulong clientId)
         {
-            if (!SpawnInternal(clientId, false, destroyWithScene)) return;
+            if (!SpawnInternal(clientId, false, false)) return;
             if (manager.ConnectedClients.TryGetValue(clientId, out var client)) client.PlayerObject = this;
         }
 
@@ -137,36 +136,19 @@ namespace Unity.Netcode
     // A call made here comes from this process, so by default the sender is the local client.
     public struct ServerRpcReceiveParams
     {
-        ulong? sender;
-        public ulong SenderClientId
-        {
-            get => sender ?? (NetworkManager.Singleton != null ? NetworkManager.Singleton.LocalClientId : 0);
-            set => sender = value;
-        }
+        public ulong SenderClientId => NetworkManager.Singleton != null ? NetworkManager.Singleton.LocalClientId : 0;
     }
 
-    public enum NetworkVariableReadPermission { Everyone, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
     public enum NetworkVariableWritePermission { Server, Owner }
 
     [Serializable]
     public class NetworkVariable<T>
     {
         [SerializeField] T value;
-        [NonSerialized] public Action<T, T> OnValueChanged;
 
-        public NetworkVariable(T value = default, NetworkVariableReadPermission readPerm = NetworkVariableReadPermission.Everyone,
-            NetworkVariableWritePermission writePerm = NetworkVariableWritePermission.Server) { this.value = value; }
+        public NetworkVariable(T value, NetworkVariableReadPermission readPerm, NetworkVariableWritePermission writePerm) { this.value = value; }
 
-        public T Value
-        {
-            get => value;
-            set
-            {
-                if (EqualityComparer<T>.Default.Equals(this.value, value)) return;
-                var previous = this.value;
-                this.value = value;
-                OnValueChanged?.Invoke(previous, value);
-            }
-        }
+        public T Value { get => value; set => this.value = value; }
     }
 }

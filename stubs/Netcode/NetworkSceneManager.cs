@@ -1,13 +1,11 @@
-// Stand-in for Unity Netcode for GameObjects (NetworkSceneManager): the server loads a scene through SceneManager
-// on the next frame (loads are asynchronous in Netcode), spawns the new scene's NetworkObjects, then raises
-// OnLoadEventCompleted on a later frame, after the new objects' Start.
+// Stand-in for Unity Netcode for GameObjects (NetworkSceneManager): the server loads a scene through SceneManager on the next frame (loads are asynchronous in Netcode), spawns the new scene's NetworkObjects, then raises OnLoadEventCompleted on a later frame, after the new objects' Start.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace Unity.Netcode
 {
-    public enum SceneEventProgressStatus { None, Started, ServerOnlyAction }
+    public enum SceneEventProgressStatus { Started, ServerOnlyAction }
 
     public class SceneEvent { public AsyncOperation AsyncOperation; }
 

@@ -39,15 +39,13 @@ namespace Stubs
             return true;
         }
 
-        // A friend hosting a lobby of their own asks the local user to join it; returns that lobby.
-        public static Lobby SendJoinRequest(ulong friendId, string friendName, int maxMembers = 4)
+        // A friend hosting a lobby of their own (4 places) asks the local user to join it; returns that lobby.
+        public static Lobby SendJoinRequest(ulong friendId, string friendName)
         {
             SteamFriends.Names[friendId] = friendName;
-            Lobby lobby = SteamMatchmaking.NewLobby(friendId, maxMembers);
-            SendJoinRequest(lobby, friendId);
+            Lobby lobby = SteamMatchmaking.NewLobby(friendId, 4);
+            SteamFriends.RaiseJoinRequested(lobby, friendId);
             return lobby;
         }
-
-        public static void SendJoinRequest(Lobby lobby, ulong friendId) => SteamFriends.RaiseJoinRequested(lobby, friendId);
     }
 }

@@ -105,7 +105,7 @@ namespace Steamworks
         }
 
         // Steam allows 1 to 250 members; the lobby is owned and entered by the local user.
-        public static Task<Lobby?> CreateLobbyAsync(int maxMembers = 100)
+        public static Task<Lobby?> CreateLobbyAsync(int maxMembers)
         {
             if (!SteamClient.IsValid) throw new InvalidOperationException("Steam is not initialized");
             if (maxMembers < 1 || maxMembers > 250)

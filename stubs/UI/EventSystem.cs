@@ -9,9 +9,6 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem)
-        {
-        }
     }
 
     public interface ISelectHandler
@@ -37,7 +34,7 @@ namespace UnityEngine.EventSystems
             if (selected == currentSelectedGameObject) return;
             currentSelectedGameObject = selected;
             if (selected == null) return;
-            var data = new BaseEventData(this);
+            var data = new BaseEventData();
             foreach (var handler in selected.GetComponentsInChildren<ISelectHandler>())
                 if (handler is Component c && c.gameObject == selected && (!(c is Behaviour b) || b.isActiveAndEnabled)) handler.OnSelect(data);
         }

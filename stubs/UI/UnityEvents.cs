@@ -13,8 +13,6 @@ namespace UnityEngine.Events
         List<UnityAction> Calls => calls ??= new List<UnityAction>();
 
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.Remove(call);
-        public void RemoveAllListeners() => Calls.Clear();
 
         public void Invoke()
         {

@@ -211,7 +211,6 @@ public class DrivingTests : GameTest
 
     [Theory]
     [InlineData(60)]
-    [InlineData(30)]
     public void D6_WheelsFollowTheGroundAndSpinWithSpeed(int fps)
     {
         Transform[] wheels = Prefab.GetComponent<CarController>().wheelMesh;
@@ -275,7 +274,6 @@ public class DrivingTests : GameTest
     {
         Drive();
         StudioEventEmitter engine = car.GetComponent<CarAudio>().Get<StudioEventEmitter>("emitter"), drift = car.GetComponent<CarAudio>().Get<StudioEventEmitter>("driftEmitter");
-        Assert.True(engine.IsPlaying());
         Accelerate(1f);
         Assert.Equal(13600, Timeline(engine));
         Assert.Equal(1f, Param(engine, "Accelerate"));

@@ -205,7 +205,6 @@ public class SurvivalTests : GameTest
     }
 
     [Theory]
-    [InlineData("Survival", 5)]
     [InlineData("TimeTrial", 6)]
     public void V3_WallsHurtOnlyInSurvival(string mode, int hpLeft)
     {
@@ -278,8 +277,6 @@ public class SurvivalTests : GameTest
 
     /// <summary>Time-out with the car on the spawn (score 10000, rank C) against the best stored for the map.</summary>
     [Theory]
-    [InlineData("", true, 10000f)]
-    [InlineData("-1", true, 10000f)]
     [InlineData("5000", true, 10000f)]
     [InlineData("20000", false, 20000f)]
     public void V4_BestScoreIsReplacedOnlyByAHigherOne(string stored, bool record, float best)

@@ -63,7 +63,7 @@ namespace Stubs
             map[src] = g;
             map[src.tr] = g.tr;
             g.tr.localPos = src.tr.localPos; g.tr.localRot = src.tr.localRot; g.tr.localScl = src.tr.localScl;
-            if (src.tr is RectTransform sr && g.tr is RectTransform dr) { dr.size = sr.size; dr.aMin = sr.aMin; dr.aMax = sr.aMax; dr.piv = sr.piv; }
+            if (src.tr is RectTransform sr && g.tr is RectTransform dr) dr.size = sr.size;
             foreach (var c in src.components)
             {
                 if (c is Transform || c.destroyed) continue;

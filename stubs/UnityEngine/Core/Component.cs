@@ -16,12 +16,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => go.GetComponent<T>();
         public T GetComponentInChildren<T>() => go.tr.FindInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => go.tr.FindInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.tr.FindAllInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.tr.FindAllInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.tr.FindInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => go.tr.FindInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
+        public T GetComponentInParent<T>() => go.tr.FindInParent<T>();
     }
 
     public class Behaviour : Component
@@ -41,12 +38,9 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, enabledCalled, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.Start(this, routine);
-        public void StopCoroutine(Coroutine routine) => Coroutines.Stop(this, routine, null);
-        public void StopCoroutine(IEnumerator routine) => Coroutines.Stop(this, null, routine);
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopAllCoroutines() => Coroutines.StopAll(this);
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
-        public void CancelInvoke() => Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
     }
 }

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using Stubs;
 
 namespace UnityEngine
 {
@@ -12,7 +11,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal double resumeAt;
@@ -24,39 +22,6 @@ namespace UnityEngine
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current => null;
-        public bool MoveNext() => keepWaiting;
-        public void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime { get; set; }
-        internal double until = -1;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get { if (until < 0) until = Engine.unscaledTime + waitTime; if (Engine.unscaledTime + 1e-5 >= until) { until = -1; return false; } return true; }
-        }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public class AsyncOperation : YieldInstruction
@@ -86,7 +51,7 @@ namespace Stubs
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{mb?.name}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = mb, routine = routine };
+            var co = new Coroutine { owner = mb };
             co.stack.Push(routine);
             running.Add(co);
             Advance(co);
@@ -111,10 +76,9 @@ namespace Stubs
                 if (co.done) return;
                 if (!moved) { co.stack.Pop(); continue; }
                 var y = top.Current;
-                if (y is IEnumerator ie && !(y is CustomYieldInstruction)) { co.stack.Push(ie); continue; }
+                if (y is IEnumerator ie) { co.stack.Push(ie); continue; }
                 co.wait = y;
                 if (y is WaitForSeconds ws) co.resumeAt = Engine.time + ws.seconds;
-                if (y is WaitForSecondsRealtime r) r.until = Engine.unscaledTime + r.waitTime;
                 return;
             }
         }
@@ -124,8 +88,6 @@ namespace Stubs
             switch (co.wait)
             {
                 case WaitForSeconds _: return Engine.time + 1e-5 >= co.resumeAt;
-                case CustomYieldInstruction c:
-                    try { return !c.keepWaiting; } catch (Exception e) { Debug.LogException(e); co.done = true; return false; }
                 case Coroutine c: return c.done;
                 case AsyncOperation a: return a.isDone;
                 default: return true;
@@ -145,12 +107,6 @@ namespace Stubs
             running.RemoveAll(c => c.done);
         }
 
-        internal static void Stop(MonoBehaviour mb, Coroutine co, IEnumerator routine)
-        {
-            if (co != null) { co.done = true; return; }
-            foreach (var c in running) if (c.owner == (object)mb && c.routine == routine) c.done = true;
-        }
-
         internal static void StopAll(MonoBehaviour mb)
         {
             foreach (var c in running) if (c.owner == (object)mb) c.done = true;
@@ -161,18 +117,17 @@ namespace Stubs
 
     internal static class Invokes
     {
-        sealed class Entry { public MonoBehaviour mb; public string name; public MethodInfo method; public double due; }
+        sealed class Entry { public MonoBehaviour mb; public MethodInfo method; public double due; }
         static readonly List<Entry> pending = new List<Entry>();
 
         internal static void Add(MonoBehaviour mb, string name, float delay)
         {
             var m = Messages.Find(mb.GetType(), name, 0);
             if (m == null) { Debug.LogError($"Trying to Invoke method: {mb.GetType().Name}.{name} couldn't be called."); return; }
-            pending.Add(new Entry { mb = mb, name = name, method = m, due = Engine.time + delay });
+            pending.Add(new Entry { mb = mb, method = m, due = Engine.time + delay });
         }
 
-        internal static void Cancel(MonoBehaviour mb, string name) =>
-            pending.RemoveAll(e => e.mb == (object)mb && (name == null || e.name == name));
+        internal static void Cancel(MonoBehaviour mb) => pending.RemoveAll(e => e.mb == (object)mb);
 
         internal static void Tick()
         {

@@ -11,9 +11,8 @@ namespace Stubs
     internal sealed class SceneData
     {
         internal string name;
-        internal int buildIndex;
-        internal static SceneData Active = new SceneData { name = "", buildIndex = -1 }, Loading;
-        internal static readonly SceneData DontDestroy = new SceneData { name = "DontDestroyOnLoad", buildIndex = -1 };
+        internal static SceneData Active = new SceneData { name = "" }, Loading;
+        internal static readonly SceneData DontDestroy = new SceneData { name = "DontDestroyOnLoad" };
         internal static SceneData ForNewObjects => Loading ?? Active;
     }
 
@@ -72,7 +71,7 @@ namespace Stubs
 
     internal static class Engine
     {
-        internal static double time, fixedTime, unscaledTime, fixedAccumulator;
+        internal static double time, fixedTime, fixedAccumulator;
         internal static float deltaTime, unscaledDeltaTime;
         internal static int frameCount;
         internal static bool inFixed;
@@ -151,7 +150,6 @@ namespace Stubs
         {
             frameCount++;
             unscaledDeltaTime = dt;
-            unscaledTime += dt;
             deltaTime = dt * Time.timeScale;
             time += deltaTime;
 
@@ -284,7 +282,7 @@ namespace Stubs
                 if (mb.enabledCalled) { mb.enabledCalled = false; Messages.Call(mb, msgs.OnDisable); }
                 if (mb.awoken) Messages.Call(mb, msgs.OnDestroy);
                 Coroutines.StopAll(mb);
-                Invokes.Cancel(mb, null);
+                Invokes.Cancel(mb);
             }
             if (mark) c.destroyed = true;
         }
@@ -319,7 +317,7 @@ namespace Stubs
             behaviours.Clear();
             Coroutines.Clear();
             Invokes.Clear();
-            time = fixedTime = unscaledTime = fixedAccumulator = 0;
+            time = fixedTime = fixedAccumulator = 0;
             deltaTime = unscaledDeltaTime = 0;
             frameCount = 0;
             inFixed = false;
@@ -396,19 +394,16 @@ namespace Stubs
         {
             if (e == null) return;
             var old = SceneData.Active;
-            var scene = new SceneData { name = e.name, buildIndex = registered.IndexOf(e) };
-            if (mode == LoadSceneMode.Single)
-            {
-                Engine.DestroyScene(go => go.sceneData != null && go.sceneData != SceneData.DontDestroy);
-                SceneData.Active = scene;
-            }
+            var scene = new SceneData { name = e.name };
+            Engine.DestroyScene(go => go.sceneData != null && go.sceneData != SceneData.DontDestroy);
+            SceneData.Active = scene;
             var outer = SceneData.Loading;
             SceneData.Loading = scene;
             Engine.Suspend();
             try { e.maker?.Invoke(); }
             catch (Exception ex) { Debug.LogException(ex); }
             finally { SceneData.Loading = outer; Engine.Resume(); }
-            if (mode == LoadSceneMode.Single) SceneManager.RaiseActiveChanged(new Scene(old), new Scene(scene));
+            SceneManager.RaiseActiveChanged(new Scene(old), new Scene(scene));
             SceneManager.RaiseLoaded(new Scene(scene), mode);
         }
 
@@ -435,7 +430,7 @@ namespace Stubs
         {
             registered.Clear();
             loading.Clear();
-            SceneData.Active = new SceneData { name = "", buildIndex = -1 };
+            SceneData.Active = new SceneData { name = "" };
             SceneData.Loading = null;
         }
     }

@@ -57,13 +57,10 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { foreach (var c in components) if (c is T t && !c.destroyed) return t; return default; }
-        public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c; return null; }
         public T GetComponentInChildren<T>() => tr.FindInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => tr.FindInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => tr.FindAllInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => tr.FindAllInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => tr.FindInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive) => tr.FindInParent<T>(includeInactive);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {

@@ -18,7 +18,6 @@ namespace UnityEngine
             set { if (this is Component c && c.go != null) c.go.objName = value ?? ""; else objName = value ?? ""; }
         }
         public int GetInstanceID() => instanceId;
-        internal bool Alive => !destroyed;
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && destroyed;
         public override int GetHashCode() => instanceId;

@@ -64,13 +64,8 @@ namespace UnityEngine
         }
         static Vector3 Inv(Vector3 s) => new Vector3(s.x == 0 ? 0 : 1 / s.x, s.y == 0 ? 0 : 1 / s.y, s.z == 0 ? 0 : 1 / s.z);
 
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRot = localRot * q; else rotation = q * rotation;
-        }
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
+        public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
+        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle));
         public void LookAt(Transform target) { if (target != null) LookAt(target.position); }
         public void LookAt(Vector3 worldPosition)
         {
@@ -149,10 +144,10 @@ namespace UnityEngine
         {
             var l = new List<T>(); Collect(l, includeInactive, false); return l.ToArray();
         }
-        internal T FindInParent<T>(bool includeInactive)
+        internal T FindInParent<T>()
         {
             for (var t = this; t != null; t = t.parentTr)
-                if (includeInactive || t.go.activeInHierarchy)
+                if (t.go.activeInHierarchy)
                     foreach (var c in t.go.components) if (c is T r && !c.destroyed) return r;
             return default;
         }
@@ -161,32 +156,15 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         [NonSerialized] internal Vector2 size = new Vector2(100, 100);
-        [NonSerialized] internal Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f);
 
         public Vector2 sizeDelta { get => size; set => size = value; }
-        public Vector2 anchorMin { get => aMin; set => aMin = value; }
-        public Vector2 anchorMax { get => aMax; set => aMax = value; }
-        public Vector2 pivot { get => piv; set => piv = value; }
-        public Rect rect
-        {
-            get
-            {
-                var s = size;
-                if (parentTr is RectTransform p) { var pr = p.rect; s += new Vector2((aMax.x - aMin.x) * pr.width, (aMax.y - aMin.y) * pr.height); }
-                return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y);
-            }
-        }
-        Vector2 AnchorReference()
-        {
-            if (!(parentTr is RectTransform p)) return Vector2.zero;
-            var pr = p.rect;
-            var a = new Vector2(Mathf.Lerp(aMin.x, aMax.x, piv.x), Mathf.Lerp(aMin.y, aMax.y, piv.y));
-            return new Vector2(pr.x + pr.width * a.x, pr.y + pr.height * a.y);
-        }
+        // Anchors and pivot stay at the centre (nothing sets them): the rect is centred on the pivot, and the
+        // anchor point is the parent rect's centre, the parent's local origin.
+        public Rect rect => new Rect(-0.5f * size.x, -0.5f * size.y, size.x, size.y);
         public Vector2 anchoredPosition
         {
-            get { var r = AnchorReference(); return new Vector2(localPos.x - r.x, localPos.y - r.y); }
-            set { var r = AnchorReference(); localPos = new Vector3(value.x + r.x, value.y + r.y, localPos.z); }
+            get => new Vector2(localPos.x, localPos.y);
+            set => localPos = new Vector3(value.x, value.y, localPos.z);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (core math): axis-aligned Bounds (center and half size) and Ray.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -29,8 +28,6 @@ namespace UnityEngine
 
         // The point itself when inside, else the nearest point of the box.
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
     }
 
     public struct Ray

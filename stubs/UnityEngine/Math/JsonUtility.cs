@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine (JsonUtility): Unity's field rules (public or [SerializeField], not static, readonly or
-// [NonSerialized]) over System.Text.Json text; nested [Serializable] types, lists, arrays, enums as numbers.
+// Stand-in for UnityEngine (JsonUtility): Unity's field rules (public or [SerializeField], not static, readonly or [NonSerialized]) over System.Text.Json text; nested [Serializable] types, lists, arrays, enums as numbers.
 using System;
 using System.Buffers;
 using System.Collections;

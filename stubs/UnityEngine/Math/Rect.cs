@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (core math): Rect, a 2D rectangle by position (its minimum corner) and size.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -16,7 +15,5 @@ namespace UnityEngine
         public float height { get; set; }
         public Vector2 position => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
-
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 }

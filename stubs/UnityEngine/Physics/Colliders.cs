@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (physics module): Box, Sphere and Capsule colliders with world bounds, ray casts and closest points on their real shapes.
+// Stand-in for UnityEngine (physics module): Collider and BoxCollider with world bounds, ray casts and closest points on the real box.
 using System;
 
 namespace UnityEngine
@@ -11,20 +11,8 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
-        // Sphere and capsule: a world segment a..b swept by radius r (a == b for a sphere).
-        internal virtual void Round(out Vector3 a, out Vector3 b, out float r) { a = b = transform.position; r = 0f; }
-
-        public virtual Bounds bounds
-        {
-            get { Round(out var a, out var b, out float r); return new Bounds((a + b) / 2f, Abs(b - a) + Vector3.one * (2f * r)); }
-        }
-
-        public virtual Vector3 ClosestPoint(Vector3 position)
-        {
-            Round(out var a, out var b, out float r);
-            Vector3 s = OnSegment(position, a, b), v = position - s;
-            return v.magnitude <= r ? position : s + v.normalized * r;
-        }
+        public abstract Bounds bounds { get; }
+        public abstract Vector3 ClosestPoint(Vector3 position);
 
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
@@ -36,30 +24,9 @@ namespace UnityEngine
         }
 
         // Distance t (<= max) along the unit direction d to the first surface hit; a ray starting inside hits nothing, as in Unity.
-        internal virtual bool Cast(Vector3 o, Vector3 d, float max, out float t, out Vector3 n)
-        {
-            Round(out var a, out var b, out float r);
-            t = 0f; n = Vector3.up;
-            for (int k = 0; k < 200 && t <= max; k++)
-            {
-                Vector3 p = o + d * t, away = p - OnSegment(p, a, b);
-                float dist = away.magnitude - r;
-                if (k == 0 && dist <= 0f) return false;
-                if (dist < 1e-4f) { n = away.normalized; return true; }
-                if (Vector3.Dot(away, d) >= 0f) return false;
-                t += dist;
-            }
-            return false;
-        }
+        internal abstract bool Cast(Vector3 o, Vector3 d, float max, out float t, out Vector3 n);
 
         internal static Vector3 Abs(Vector3 v) => new Vector3(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z));
-
-        static Vector3 OnSegment(Vector3 p, Vector3 a, Vector3 b)
-        {
-            Vector3 ab = b - a;
-            float len2 = ab.sqrMagnitude;
-            return len2 > 0f ? a + ab * Mathf.Clamp01(Vector3.Dot(p - a, ab) / len2) : a;
-        }
 
         internal static Vector3 Axis(int i) { var v = Vector3.zero; v[i] = 1f; return v; }
 
@@ -116,37 +83,6 @@ namespace UnityEngine
                 return false;
             n = transform.TransformDirection(Axis(axis) * sign).normalized;
             return true;
-        }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-
-        internal override void Round(out Vector3 a, out Vector3 b, out float r)
-        {
-            Vector3 s = Abs(transform.lossyScale);
-            a = b = transform.TransformPoint(center);
-            r = radius * MathF.Max(s.x, MathF.Max(s.y, s.z));
-        }
-    }
-
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
-        internal override void Round(out Vector3 a, out Vector3 b, out float r)
-        {
-            Vector3 s = Abs(transform.lossyScale), axis = transform.TransformVector(Axis(direction));
-            s[direction] = 0f;
-            r = radius * MathF.Max(s.x, MathF.Max(s.y, s.z));
-            Vector3 c = transform.TransformPoint(center), half = axis.normalized * MathF.Max(height / 2f * axis.magnitude - r, 0f);
-            a = c - half;
-            b = c + half;
         }
     }
 }

@@ -8,8 +8,7 @@ namespace UnityEngine
     [Flags]
     public enum RigidbodyConstraints
     {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-        FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
+        None = 0, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64
     }
 
     public class Rigidbody : Component
@@ -46,8 +45,8 @@ namespace UnityEngine
             {
                 Vector3 v = linearVelocity + accel * dt + deltaV;
                 if (useGravity) v += Physics.gravity * dt;
-                v = Freeze(v / (1f + linearDamping * dt), 1);
-                Vector3 w = Freeze((angularVelocity + angAccel * dt + deltaW) / (1f + angularDamping * dt), 4);
+                v /= 1f + linearDamping * dt;
+                Vector3 w = Freeze((angularVelocity + angAccel * dt + deltaW) / (1f + angularDamping * dt));
                 linearVelocity = v;
                 angularVelocity = w;
                 transform.position += v * dt;
@@ -57,10 +56,10 @@ namespace UnityEngine
             accel = deltaV = angAccel = deltaW = Vector3.zero;
         }
 
-        // Zeroes the axes frozen by the three constraint bits starting at bit `shift` (1: position, 4: rotation).
-        Vector3 Freeze(Vector3 v, int shift)
+        // Zeroes the rotation axes the constraints freeze.
+        Vector3 Freeze(Vector3 v)
         {
-            int c = (int)constraints >> shift;
+            int c = (int)constraints >> 4;
             return new Vector3((c & 1) != 0 ? 0f : v.x, (c & 2) != 0 ? 0f : v.y, (c & 4) != 0 ? 0f : v.z);
         }
     }

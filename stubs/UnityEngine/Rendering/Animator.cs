@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name) { Params[name] = true; TriggersSet.Add(name); }
         public void ResetTrigger(string name) => Params[name] = false;
-        public bool GetBool(string name) => Params.TryGetValue(name, out var v) && v is bool b && b;
         public void SetInteger(string name, int value) => Params[name] = value;
         public int GetInteger(string name) => Params.TryGetValue(name, out var v) && v is int i ? i : 0;
 

@@ -4,7 +4,7 @@ using Stubs;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, JoystickButton0 = 330 }
+    public enum KeyCode { JoystickButton0 = 330 }
 
     public static class Input
     {

@@ -17,6 +17,5 @@ namespace UnityEngine.Rendering.Universal
     }
 }
 
-// Imported by CarController; none of its types are used.
 // CarController imports this namespace and uses none of its types; a namespace needs a type to exist.
-namespace UnityEngine.Experimental.GlobalIllumination { public enum LightMode { Realtime, Mixed, Baked, Unknown } }
+namespace UnityEngine.Experimental.GlobalIllumination { public enum LightMode { } }

@@ -23,10 +23,9 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> values;
-        public Shader shader { get; set; }
 
-        public Material(Shader shader) { this.shader = shader; values = new Dictionary<string, object>(); }
-        public Material(Material source) { shader = source.shader; name = source.name; values = new Dictionary<string, object>(source.values); }
+        public Material(Shader shader) { values = new Dictionary<string, object>(); }
+        public Material(Material source) { name = source.name; values = new Dictionary<string, object>(source.values); }
 
         T Get<T>(string name) => values.TryGetValue(name, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => values[name] = value;
@@ -98,31 +97,21 @@ namespace UnityEngine
         public void Clear() { }
     }
 
+    // Trails are not drawn here and nothing reads a gradient back, so its keys are not kept.
     [Serializable]
     public class Gradient
     {
-        public GradientColorKey[] colorKeys;
-        public GradientAlphaKey[] alphaKeys;
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { }
     }
 
     public struct GradientColorKey
     {
-        public Color color;
-        public float time;
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
+        public GradientColorKey(Color col, float time) { }
     }
 
     public struct GradientAlphaKey
     {
-        public float alpha;
-        public float time;
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
+        public GradientAlphaKey(float alpha, float time) { }
     }
 
     public enum TextureFormat { RGBA32 = 4 }
@@ -154,10 +143,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
         Sprite() { }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class ParticleSystem : Component

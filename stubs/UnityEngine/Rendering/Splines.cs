@@ -15,14 +15,12 @@ namespace UnityEngine.Splines
     public class Spline
     {
         List<BezierKnot> knots = new List<BezierKnot>();
-        bool closed;
 
-        public bool Closed { get => closed; set => closed = value; }
         public int Count => knots.Count;
         public void Add(BezierKnot knot) => knots.Add(knot);
 
-        internal int SegmentCount => knots.Count < 2 ? 0 : closed ? knots.Count : knots.Count - 1;
-        internal Vector3 Point(int i) => knots[i % knots.Count].Position;
+        internal int SegmentCount => Math.Max(knots.Count - 1, 0);
+        internal Vector3 Point(int i) => knots[i].Position;
 
         internal float Length()
         {

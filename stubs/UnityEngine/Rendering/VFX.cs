@@ -32,11 +32,8 @@ namespace UnityEngine.VFX
         public void SetFloat(string name, float f) => Values[name] = f;
         public float GetFloat(string name) => Get<float>(name);
         public void SetBool(string name, bool b) => Values[name] = b;
-        public bool GetBool(string name) => Get<bool>(name);
         public void SetVector2(string name, Vector2 v) => Values[name] = v;
-        public Vector2 GetVector2(string name) => Get<Vector2>(name);
         public void SetVector3(string name, Vector3 v) => Values[name] = v;
-        public Vector3 GetVector3(string name) => Get<Vector3>(name);
         public void SetVector4(string name, Vector4 v) => Values[name] = v;
         public Vector4 GetVector4(string name) => Get<Vector4>(name);
     }
