@@ -1,17 +1,16 @@
-using System.Collections.Generic;
 using FMOD.Studio;
 using FMODUnity;
 using UnityEngine;
 
 /// <summary>
 /// Plays the FMOD events of the game: one-shots at a position, emitters on objects and the music.
-/// When a SingletonSettings exists, its MusicVolume and GameplaySound set their volume.
+/// When a SingletonSettings exists, its MusicVolume sets the volume of the music and of the emitters on
+/// objects tagged "Music", its GameplaySound that of every other sound.
 /// </summary>
 public class AudioManager : MonoBehaviour
 {
     public static AudioManager instance;
 
-    private readonly List<StudioEventEmitter> eventEmitters = new List<StudioEventEmitter>();
     private EventInstance musicEventInstance;
 
     private void Awake()
@@ -26,11 +25,11 @@ public class AudioManager : MonoBehaviour
         {
             musicEventInstance.setVolume(GetMusicVolume());
         }
-        foreach (StudioEventEmitter emitter in eventEmitters)
+        foreach (StudioEventEmitter emitter in FindObjectsByType<StudioEventEmitter>(FindObjectsSortMode.None))
         {
-            if (emitter != null && emitter.EventInstance.isValid())
+            if (emitter.EventInstance.isValid())
             {
-                emitter.EventInstance.setVolume(GetGameplayVolume());
+                emitter.EventInstance.setVolume(emitter.CompareTag("Music") ? GetMusicVolume() : GetGameplayVolume());
             }
         }
     }
@@ -48,7 +47,6 @@ public class AudioManager : MonoBehaviour
     {
         StudioEventEmitter emitter = emitterGameObject.AddComponent<StudioEventEmitter>();
         emitter.EventReference = eventReference;
-        eventEmitters.Add(emitter);
         return emitter;
     }
 

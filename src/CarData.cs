@@ -159,9 +159,9 @@ public class CarData : NetworkBehaviour
             if (GamemodeManager.Instance.modeName == "Survival")
             {
                 // In Survival the timer counts down the time left instead of up.
-                timer -= Time.deltaTime;
+                timer = Mathf.Max(timer - Time.deltaTime, 0);
 
-                if (timer <= 0)
+                if (timer <= 0 && !haveFinishedLevel)
                 {
                     timer = 0;
 

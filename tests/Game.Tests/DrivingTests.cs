@@ -301,21 +301,19 @@ public class DrivingTests : GameTest
     }
 
     [Fact]
-    public void D8_AudioManagerVolumesFollowTheSettings()
+    public void D8_VolumeSettingsReachTheCarEngineAndTheMapMusic()
     {
         Drive();
-        StudioEventEmitter horn = AudioManager.instance.InitializeEventEmitter(KartScenes.Sound("Horn"), car.gameObject);
-        horn.Play();
-        AudioManager.instance.InitializeMusic(KartScenes.Sound("Victory"));
-        AudioManager.instance.InitializeMusic(KartScenes.Sound("Victory2"));
-        SingletonSettings.Instance.GameplaySound = 0.3f;
-        SingletonSettings.Instance.SetMusicVolume(0.7f);
+        StudioEventEmitter engine = car.GetComponent<CarAudio>().Get<StudioEventEmitter>("emitter");
+        StudioEventEmitter music = GameObject.FindGameObjectsWithTag("Music")[0].GetComponent<StudioEventEmitter>();
+        SingletonSettings.Instance.SetGameplaySound(0.6f);
+        SingletonSettings.Instance.SetMusicVolume(0.3f);
         Host.Step();
 
-        horn.EventInstance.getVolume(out float gameplay);
-        AudioManager.instance.Get<FMOD.Studio.EventInstance>("musicEventInstance").getVolume(out float music);
-        Assert.Equal((0.3f, 0.7f), (gameplay, music));
-        Assert.Equal(new[] { "event:/Horn", "event:/Victory", "event:/Victory2" }, RuntimeManager.Played.Skip(RuntimeManager.Played.Count - 3));
+        engine.EventInstance.getVolume(out float gameplay);
+        music.EventInstance.getVolume(out float musicVolume);
+        Assert.True(engine.IsPlaying() && music.IsPlaying());
+        Assert.Equal((0.6f, 0.3f), (gameplay, musicVolume));
     }
 
     CinemachineCamera[] cams;

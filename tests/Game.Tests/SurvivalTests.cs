@@ -4,6 +4,7 @@ using System.Linq;
 using Stubs;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Xunit;
@@ -64,6 +65,8 @@ public class SurvivalTests : GameTest
         GameObject wait = end.Child("Wait");
         wait.Child("Text_Score", typeof(TextMeshProUGUI)).Child("New_Record", typeof(Image));
         wait.Child("Buttons").Child("Continue", typeof(Image), typeof(Button));
+        wait.transform.Find("Buttons").gameObject.Child("Restart", typeof(Image), typeof(Button));
+        new GameObject("EventSystem", typeof(EventSystem));
         end.GetComponent<EndOfLevelSurvival>()
             .Set("playerRankVisual", wait.Child("Rank", typeof(Image)))
             .Set("scoreRankStoZ", new List<float> { 100000, 50000, 30000, 5000 })
@@ -138,6 +141,14 @@ public class SurvivalTests : GameTest
         float score = Object.FindAnyObjectByType<SurvivalScoreCalculator>().scoreAmount;
         Assert.Matches("^0\\d{5}$", Text("SurvivalEnd/Wait/Text_Score"));
         Assert.InRange(int.Parse(Text("SurvivalEnd/Wait/Text_Score")), score - 500, score);
+
+        // The run ends once: the car is counted once and the player's move to another button holds.
+        GameObject restart = GameObject.Find("SurvivalEnd/Wait/Buttons/Restart");
+        restart.GetComponent<Button>().Select();
+        Host.Run(1f);
+        Assert.Equal(0f, car.timer);
+        Assert.Equal(1, GameData.Instance.playerfinishCount);
+        Assert.Same(restart, EventSystem.current.currentSelectedGameObject);
     }
 
     [Fact]
