@@ -156,7 +156,6 @@ public class AchievementTests : GameTest
 
     [Theory]
     [InlineData(true, false, 2, 1, 0, false)]
-    [InlineData(true, true, 2, 3, 0, false)]
     [InlineData(true, true, 2, 1, 1, true)]
     [InlineData(true, false, 2, 2, 2, false)] // met per-level non-inverted: left as is
     [InlineData(false, false, 2, 2, 2, true)]

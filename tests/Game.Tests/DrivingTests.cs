@@ -209,9 +209,8 @@ public class DrivingTests : GameTest
         Assert.True(Yaw * turn > 3f);
     }
 
-    [Theory]
-    [InlineData(60)]
-    public void D6_WheelsFollowTheGroundAndSpinWithSpeed(int fps)
+    [Fact]
+    public void D6_WheelsFollowTheGroundAndSpinWithSpeed()
     {
         Transform[] wheels = Prefab.GetComponent<CarController>().wheelMesh;
         Prefab.AddComponent<CarEffect>().Set("wheelMesh", wheels).Set("wheelRotationSpeed", 1f);
@@ -223,7 +222,7 @@ public class DrivingTests : GameTest
 
         Quaternion rotation = wheel.localRotation;
         Quaternion spinnerRotation = spinner.rotation;
-        Host.Run(0.5f, 1f / fps);
+        Host.Run(0.5f, 1f / 60);
         Assert.InRange(Quaternion.Angle(rotation, wheel.localRotation), rb.linearVelocity.magnitude * 0.5f - 0.3f, rb.linearVelocity.magnitude * 0.5f + 0.3f);
         Assert.InRange(Quaternion.Angle(spinnerRotation, spinner.rotation), 9.5f, 10.5f);
 
@@ -241,7 +240,9 @@ public class DrivingTests : GameTest
         Drive();
         Assert.False(shownAtLoad);
         Accelerate(1f);
-        Assert.Equal(Mathf.RoundToInt(Forward * 2).ToString(), GameObject.Find("Speed").GetComponent<TMPro.TMP_Text>().text);
+        // 9.8 m/s forward shows as 20.
+        Assert.InRange(Forward, 9.75f, 10.25f);
+        Assert.Equal("20", GameObject.Find("Speed").GetComponent<TMPro.TMP_Text>().text);
 
         Image gauge = GameObject.Find("Boost_Gauge").GetComponent<Image>(), success = GameObject.Find("UI").transform.Find("Boost_Wheel_Success").GetComponent<Image>();
         Transform wheel = GameObject.Find("Boost_Wheel").transform;
@@ -249,7 +250,9 @@ public class DrivingTests : GameTest
         Move(1, 1);
         Host.Press("Brake");
         Host.Run(0.9f);
-        Assert.Equal(car.GetDriftPressTime() / 1.5f * 0.75f, gauge.fillAmount, 3);
+        // 0.88 s charged of the 1.5 s that fill the gauge's three quarters.
+        Assert.Equal(0.88f, car.GetDriftPressTime(), 3);
+        Assert.Equal(0.44f, gauge.fillAmount, 3);
         Assert.NotEqual(rest, gauge.rectTransform.anchoredPosition);
         Assert.NotEqual(Quaternion.identity, wheel.rotation);
         Assert.False(success.gameObject.activeSelf);
@@ -402,8 +405,17 @@ public class DrivingTests : GameTest
         Host.Run(1.3f);
         Host.Release("Brake");
         Host.Run(0.2f);
-        Assert.Contains("Zoom", Host.AnimatorTriggers(Object.FindAnyObjectByType<CMSwapCameraBaseV3>().GetComponent<Animator>()));
+        Animator rigAnimator = Object.FindAnyObjectByType<CMSwapCameraBaseV3>().GetComponent<Animator>();
+        Assert.Contains("Zoom", Host.AnimatorTriggers(rigAnimator));
         Assert.False(car.isDriftdrifting.Value);
+
+        // A flip landed gives the landing boost, which the rig shows.
+        Launch(35f);
+        Move(0, 1);
+        Host.Run(0.5f);
+        StepUntil(car.IsGrounded);
+        Host.Run(0.3f);
+        Assert.Contains("Atterisage", Host.AnimatorTriggers(rigAnimator));
     }
 
     [Fact]

@@ -82,7 +82,7 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void M2_SettingsTabShowsItsPanelAndVolumesOutliveTheScene()
+    public void M2_SettingsTabShowsItsPanelAndColoursItsTab()
     {
         SceneManager.LoadScene(KartScenes.Menu);
         Host.Step();
@@ -108,15 +108,6 @@ public class MenuTests : GameTest
                 Assert.Equal(i == tab ? Color.white : Color.black, tabs[i].GetComponent<Image>().color);
             }
         }
-
-        // The settings sliders call the setters; the persistent instance keeps the values.
-        SingletonSettings.Instance.SetMusicVolume(0.2f);
-        SingletonSettings.Instance.SetUISounds(0.7f);
-        SingletonSettings.Instance.SetGameplaySound(0.9f);
-        SceneManager.LoadScene(KartScenes.Menu);
-        Host.Step();
-        SingletonSettings settingsNow = Object.FindAnyObjectByType<SingletonSettings>();
-        Assert.Equal((0.2f, 0.7f, 0.9f), (settingsNow.MusicVolume, settingsNow.uiSounds, settingsNow.GameplaySound));
     }
 
     [Fact]

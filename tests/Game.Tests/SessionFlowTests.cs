@@ -84,8 +84,11 @@ public class SessionFlowTests : GameTest
     [Fact]
     public void S4_CountdownEndFreesTheCar()
     {
+        SceneManager.sceneLoaded += (scene, _) => { if (scene.name == KartScenes.Map) new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork)); };
         Assert.True(Program.StartSolo("TimeTrial"));
         CarData car = Object.FindAnyObjectByType<CarData>();
+        // With one player the map's StartWithoutNetwork starts the countdown as well as the load's end.
+        Assert.Equal(2, Host.AnimatorTriggers(Object.FindAnyObjectByType<Speedometer>().GetComponent<Animator>()).Count(t => t == "CountdownStart"));
         Assert.False(Object.FindAnyObjectByType<LoaddingScreenManager>().LoadingCanvas.enabled);
         Assert.False(car.GetComponent<CarController>().enabled);
         Assert.True(car.GetComponent<Rigidbody>().isKinematic);

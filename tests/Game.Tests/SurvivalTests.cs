@@ -199,7 +199,7 @@ public class SurvivalTests : GameTest
         Drive(car, 1, () => car.hp < 6);
 
         Assert.Equal(5, car.hp);
-        Assert.Equal(5f / 6f * 0.75f, gauge.GetComponent<Image>().fillAmount, 0.0001f);
+        Assert.Equal(0.625f, gauge.GetComponent<Image>().fillAmount, 0.0001f);
         Assert.True(damageFeature.isActive);
         Assert.Equal(0.5f, damageMaterial.GetFloat("_VignetteRadius"));
         Host.Step();
@@ -215,18 +215,17 @@ public class SurvivalTests : GameTest
         Assert.False(GameData.Instance.endMenu.activeSelf);
     }
 
-    [Theory]
-    [InlineData("TimeTrial", 6)]
-    public void V3_WallsHurtOnlyInSurvival(string mode, int hpLeft)
+    [Fact]
+    public void V3_WallsDoNoDamageInTimeTrial()
     {
         block = ("Wall", 30);
-        CarData car = Start(mode);
+        CarData car = Start("TimeTrial");
         Program.PlayCountdown();
 
         Drive(car, 1, () => car.transform.position.z > 27f);
         Host.Run(0.5f);
 
-        Assert.Equal(hpLeft, car.hp);
+        Assert.Equal(6, car.hp);
     }
 
     [Fact]

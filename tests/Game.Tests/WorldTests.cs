@@ -37,8 +37,6 @@ public class WorldTests : GameTest
     static void Box(GameObject parent, Vector3 center, Vector3 size) =>
         parent.Child("Part", center, typeof(BoxCollider)).GetComponent<BoxCollider>().size = size;
 
-    static float Noise(int row, int column) => Mathf.PerlinNoise(row / 32f * 20f, column / 32f * 20f) * 5f / 20f;
-
     [Fact]
     public void W1_TerrainTakesNoiseAndBlendsUpToTheAssetColliders()
     {
@@ -49,19 +47,21 @@ public class WorldTests : GameTest
             GameObject asset = new GameObject("MapAsset");
             Box(asset, new Vector3(132, 4.5f, 70), new Vector3(8, 5, 8)); // top 7 m, x 128..136, z 66..74
             Add<TerrainAssetConnector>("Connector")
-                .Set("terrain", terrain).Set("mapAsset", asset.transform).Set("transitionDistance", 8f);
+                .Set("terrain", terrain).Set("mapAsset", asset.transform).Set("transitionDistance", 8f).Set("noiseScale", 16f);
         });
 
+        // Noise 16 over 32 steps puts every even sample on a lattice point, where the noise is 0.5: 0.5 * 5 m / 20 m.
         float[,] h = terrain.terrainData.GetHeights(0, 0, 33, 33);
-        Assert.Equal(Noise(3, 5), h[3, 5], 5);
-        Assert.Equal(Noise(30, 16), h[30, 16], 5);
+        Assert.Equal(0.125f, h[2, 4], 5);
+        Assert.Equal(0.125f, h[30, 16], 5);
+        Assert.NotEqual(0.125f, h[3, 5], 3);
         for (int x = 14; x <= 18; x++)
             Assert.Equal(0.25f, h[10, x], 5);
         Assert.Equal(5f, terrain.SampleHeight(new Vector3(132, 0, 70)), 3);
         // 4 m beside the asset (x 140): halfway, by the ease-in-out curve.
-        Assert.Equal(Mathf.Lerp(Noise(10, 20), 0.25f, 0.5f), h[10, 20], 5);
+        Assert.Equal(0.1875f, h[10, 20], 5);
         // 8 m beside: no influence left.
-        Assert.Equal(Noise(10, 22), h[10, 22], 5);
+        Assert.Equal(0.125f, h[10, 22], 5);
     }
 
     [Fact]
