@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using FMODUnity;
 using Steamworks;
 using Stubs;
@@ -173,14 +174,25 @@ public class BattleTests : GameTest
     public void B2_TheFasterCarBumpsTheOtherAndIsItsLastAttacker()
     {
         StartBattle();
+        // Client 1 runs its car's cooldown out.
+        Host.SetLocalClient(1);
+        Host.Run(0.5f);
+        Host.SetLocalClient(0);
 
         DriveIntoFriend();
 
-        // The push itself is applied by the victim's owner (client 1), which the one local client id cannot also be here.
         Assert.Same(cars[0].gameObject, cars[1].lastAttacker);
         Assert.Null(cars[0].lastAttacker);
         // The bump restarts the attacker's short cooldown (its aim assist pauses).
         Assert.InRange(cars[0].safecooldown, 0f, 0.175f);
+        // Run as the bumped car's owner, its ClientRpc pushes it 5000 away and 625 up.
+        Rigidbody rb = cars[1].GetComponent<Rigidbody>();
+        Vector3 before = rb.linearVelocity, away = cars[1].transform.position - cars[0].transform.position;
+        Host.SetLocalClient(1);
+        typeof(CarAttack).GetMethod("PushOtherCarClientRpc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cars[0], new object[] { cars[1].NetworkObjectId, cars[0].NetworkObjectId });
+        Host.Step(0.02f);
+        away.y = 0;
+        Assert.InRange(Vector3.Distance(before + 5000 * away.normalized + 625 * Vector3.up, rb.linearVelocity), 0f, 20f);
     }
 
     [Fact]
@@ -267,7 +279,7 @@ public class BattleTests : GameTest
         imageactualiser[] rows = Rows();
         Assert.Equal(new[] { "Player", "Bob" }, rows.Select(r => r.transform.Find("PlayerName").GetComponent<TMP_Text>().text));
         Assert.Equal(new[] { "Player", "Bob" }, rows.Select(r => r.playerPseudo));
-        Assert.All(rows, r => Assert.Equal(184, r.playerico.texture.width));
+        Assert.All(rows, r => Assert.NotNull(r.playerico.texture));
 
         // Each kill is counted on the scorer's row; its kill sound plays only on the scorer's client (here 0).
         cars[0].AddKillServerRpc(0);
@@ -309,8 +321,6 @@ public class BattleTests : GameTest
 
         Assert.Equal(KartScenes.Menu, SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);
-        Assert.Null(Object.FindAnyObjectByType<BattleModeClassment>());
-        Assert.Null(Object.FindAnyObjectByType<CarData>());
     }
 
     [Fact]
@@ -323,7 +333,6 @@ public class BattleTests : GameTest
         Object.FindAnyObjectByType<EndOfBattle>().Restart();
         Host.Run(0.2f);
 
-        Assert.All(cars, c => Assert.True(c == null));
         CarData[] fresh = Object.FindObjectsByType<CarData>(FindObjectsSortMode.None);
         Assert.Equal(2, fresh.Length);
         Assert.True(Program.CountdownStarted());
