@@ -321,6 +321,8 @@ public class BattleTests : GameTest
 
         Assert.Equal(KartScenes.Menu, SceneManager.GetActiveScene().name);
         Assert.Equal(1f, Time.timeScale);
+        Assert.Null(Object.FindAnyObjectByType<BattleModeClassment>());
+        Assert.Null(Object.FindAnyObjectByType<CarData>());
     }
 
     [Fact]
@@ -333,6 +335,7 @@ public class BattleTests : GameTest
         Object.FindAnyObjectByType<EndOfBattle>().Restart();
         Host.Run(0.2f);
 
+        Assert.All(cars, c => Assert.True(c == null));
         CarData[] fresh = Object.FindObjectsByType<CarData>(FindObjectsSortMode.None);
         Assert.Equal(2, fresh.Length);
         Assert.True(Program.CountdownStarted());

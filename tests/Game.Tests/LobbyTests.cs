@@ -212,6 +212,7 @@ public class LobbyTests : GameTest
         SceneManager.LoadScene(LobbyScene);
         Host.Run(0.1f);
 
+        Assert.False(SteamClient.IsValid);
         Assert.Null(Host.CurrentLobby);
         Assert.False(NetworkManager.Singleton.IsListening);
         Assert.Null(MainMenuScript.currentLobby);
@@ -283,6 +284,7 @@ public class LobbyTests : GameTest
         Host.FriendJoinsLobby(OpenLobby(), Bob, "Bob");
 
         Assert.Equal(approved, Host.ConnectClient(1, Payload(steamId)));
+        Assert.Equal(approved, NetworkManager.Singleton.ConnectedClients.ContainsKey(1));
         Assert.Equal(approved, MainMenuScript.clientToSteamId.TryGetValue(1, out ulong bound) && bound == steamId);
     }
 
