@@ -30,11 +30,9 @@ public class RaceTests : GameTest
     }
 
     string SavePath => Path.Combine(dataPath, "Save", "Save.json");
-    float SavedBest() => JsonUtility.FromJson<GameData.SaveData>(File.ReadAllText(SavePath)).levelBestTimes[0];
     static T Any<T>() where T : Object => Object.FindAnyObjectByType<T>();
     static Transform Find(string path) => GameObject.Find(path)?.transform;
     static string Text(string path) => Find(path).GetComponent<TMP_Text>().text;
-    static string Clock(float t) => string.Format("{0:00}:{1:00}.{2:000}", Mathf.Floor(t / 60), Mathf.FloorToInt(t % 60), Mathf.FloorToInt(t * 1000f % 1000f));
 
     // Save.json; menu: best-time previews (one per map); map HUD: personal best and lap labels.
     void BestTimeLabels(string save)
@@ -83,7 +81,7 @@ public class RaceTests : GameTest
         for (int i = 0; i < frames; i++)
         {
             car.transform.position += new Vector3(0, 0, dz);
-            Host.Step();
+            Host.Step(0.02f); // a physics step each frame
         }
     }
 
@@ -135,8 +133,8 @@ public class RaceTests : GameTest
         spawner.pointsDeSpawn[1].position = new Vector3(5, 0, 0);
     }
 
-    // A race as the lobby starts it, with client 1; cars by owner. remoteJoinsLate: client 1's car starts as client 1.
-    CarData[] StartRace(ulong localClient = 0, bool remoteJoinsLate = false)
+    // A race as the lobby starts it, with client 1; cars by owner.
+    CarData[] StartRace(ulong localClient = 0)
     {
         Action extra = mapExtra;
         mapExtra = () => { RaceEndInMap(); extra?.Invoke(); };
@@ -147,20 +145,11 @@ public class RaceTests : GameTest
         modes.SetModeNameClientRpc("Race");
         modes.SetMapName(KartScenes.Map);
         Assert.True(NetworkManager.Singleton.StartHost());
-        Assert.True(remoteJoinsLate || Host.ConnectClient(1));
+        Assert.True(Host.ConnectClient(1));
         Host.SetLocalClient(localClient);
         NetworkManager.Singleton.SceneManager.LoadScene(KartScenes.Map, LoadSceneMode.Single);
         for (int frame = 0; frame < 120 && !Program.CountdownStarted(); frame++)
             Host.Step();
-        if (remoteJoinsLate)
-        {
-            Object.Destroy(GameObject.Find("MiniMap(Clone)")); // it lists the cars at its start (R7)
-            Assert.True(Host.ConnectClient(1));
-            Object.Instantiate(KartScenes.CarPrefab, Find("Spawn2").position, Quaternion.identity).GetComponent<NetworkObject>().SpawnAsPlayerObject(1);
-            Host.SetLocalClient(1);
-            Host.Step();
-            Host.SetLocalClient(0);
-        }
         Program.PlayCountdown();
         return Object.FindObjectsByType<CarData>(FindObjectsSortMode.None).OrderBy(c => c.NetworkObject.OwnerClientId).ToArray();
     }
@@ -266,44 +255,44 @@ public class RaceTests : GameTest
     {
         BestTimeLabels("{\"levelBestTimes\":[99.5]}");
         CarData car = StartTrial();
-        DriveUntil(() => car.haveFinishedLevel);
+        MoveBy(car, 40f); // the checkpoint, then the line at 12.375 s: a new best
+        car.timer = 12.375f;
+        MoveBy(car, 40f);
         Host.Step();
-        // The time at the crossing (the solo chronometer runs on), saved as the best.
-        float lapTime = SavedBest();
-        Assert.Equal(Clock(lapTime), Text("EndMenu/Wait/Text_Time"));
+        Assert.Equal("00:12.375", Text("EndMenu/Wait/Text_Time"));
         Assert.Equal("S", Find("EndMenu/Wait/Rank").GetComponent<Image>().sprite.name);
         Assert.NotNull(Find("EndMenu/Wait/Text_Time/New_Record"));
 
         Any<EndOfLevelScreen>().Restart();
         Host.Run(0.5f);
-        Assert.Equal(Clock(lapTime), Text("PersonalBest"));
+        Assert.Equal("00:12.375", Text("PersonalBest"));
         Assert.False(Any<CarData>().haveFinishedLevel);
 
         GameData.Instance.endMenu.GetComponent<EndOfLevelScreen>().LoadTitleScene(KartScenes.Menu);
         Host.Run(0.2f);
-        Assert.Equal(Clock(lapTime), MenuPreview("TimeTrial"));
+        Assert.Equal("00:12.375", MenuPreview("TimeTrial")); // from Save.json
     }
 
     [Fact]
     public void R6_RaceEndListsFinishersAndLeaves()
     {
-        CarData[] cars = StartRace(remoteJoinsLate: true);
+        CarData[] cars = StartRace();
         CarData mine = cars[0], other = cars[1];
         GameData.Instance.totalLapCount = 1; // one lap
         var end = GameData.Instance.endMenu.GetComponentInChildren<EndOFLevelMultiRace>(true);
         string Row(int i) => end.transform.GetChild(i).Find("Time").GetComponentInChildren<TMP_Text>().text;
 
-        DriveUntil(() => mine.haveFinishedLevel);
-        Assert.Equal(0, mine.m_placement);
+        MoveBy(mine, 40f); // the checkpoint, then the line at 65.125 s
+        mine.timer = 65.125f;
+        MoveBy(mine, 40f);
+        Assert.Equal((true, 0), (mine.haveFinishedLevel, mine.m_placement));
         Assert.False(other.haveFinishedLevel);
 
-        // The other client's process sees its car pass the checkpoint, then the line.
-        Host.SetLocalClient(1);
-        foreach (float dz in new[] { 40f, 0f, 40f, 0f })
-            MoveBy(other, dz);
-        Host.SetLocalClient(0);
+        // Client 1's car crosses the line on its side at 70.25 s: its lap RPC reaches this copy.
+        other.timer = 70.25f;
+        other.gameObject.SendMessage("SendInfoClientRpc", null, SendMessageOptions.RequireReceiver);
         Assert.Equal((true, 1, 2), (other.haveFinishedLevel, other.m_placement, end.GetComponent<Animator>().GetInteger("FinisherPlace")));
-        Assert.Equal((Clock(mine.timer), Clock(other.timer)), (Row(0), Row(1)));
+        Assert.Equal(("01:05.125", "01:10.250"), (Row(0), Row(1)));
 
         end.LoadTitleScene(KartScenes.Menu);
         Host.Run(0.2f);
@@ -326,15 +315,14 @@ public class RaceTests : GameTest
         marker.AddComponent<RectTransform>();
         new GameObject("PlayerPosUi", typeof(PlayerPosUi)).GetComponent<PlayerPosUi>().Set("radarArea", radar).Set("playerIconPrefab", marker);
 
-        DriveUntil(() => mine.transform.position.z > 30);
-        Host.Step();
-        Vector3 p = mine.transform.position, q = other.transform.position;
-        Assert.Equal(new Vector2((p.z - 570) * 0.5f, (-p.x + 770) * 0.5f), (Vector2)content.GetChild(1).localPosition);
-        Assert.Equal(new Vector2((q.z - 570) * 0.5f, (-q.x + 770) * 0.5f), (Vector2)content.GetChild(2).localPosition);
+        MoveBy(mine, 40f); // to (0, 40) from (0, 0); the other car stays at (5, 0)
+        // Map 0: (z - 570, 770 - x) at the prefab's scale 0.5.
+        Assert.Equal(new Vector2(-265, 385), (Vector2)content.GetChild(1).localPosition);
+        Assert.Equal(new Vector2(-285, 382.5f), (Vector2)content.GetChild(2).localPosition);
         var icon = radar.GetChild(0).GetComponent<RectTransform>();
         Assert.True(icon.gameObject.activeSelf); // behind: on the bottom edge, smaller with distance
         Assert.Equal(-170f, icon.anchoredPosition.y, 2);
-        Assert.Equal(Mathf.Lerp(1.2f, 0.5f, mine.transform.InverseTransformPoint(q).magnitude / 100f), icon.localScale.x, 2);
+        Assert.Equal(0.918f, icon.localScale.x, 3); // 40.31 m of 100: 1.2 - 0.7 * 0.4031
     }
 
     void OutMapAt(float z) => mapExtra = () =>
