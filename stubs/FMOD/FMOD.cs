@@ -7,10 +7,7 @@ namespace FMOD
 {
     public enum RESULT { OK, ERR_INVALID_HANDLE }
 
-    public struct ATTRIBUTES_3D
-    {
-        public UnityEngine.Vector3 position;
-    }
+    public struct ATTRIBUTES_3D { }
 }
 
 namespace FMOD.Studio

@@ -38,7 +38,7 @@ namespace FMODUnity
 
     public static class RuntimeUtils
     {
-        public static FMOD.ATTRIBUTES_3D To3DAttributes(Vector3 pos) => new FMOD.ATTRIBUTES_3D { position = pos };
+        public static FMOD.ATTRIBUTES_3D To3DAttributes(Vector3 pos) => default;
     }
 
     public enum EmitterGameEvent { None, ObjectStart }

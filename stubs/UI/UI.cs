@@ -38,8 +38,7 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        [Flags]
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public enum Mode { Automatic = 3, Explicit = 4 }
 
         public Mode mode;
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
@@ -50,23 +49,22 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
 
-        public Selectable FindSelectableOnUp() => FindSelectable(Vector3.up, navigation.selectOnUp, Navigation.Mode.Vertical);
-        public Selectable FindSelectableOnDown() => FindSelectable(Vector3.down, navigation.selectOnDown, Navigation.Mode.Vertical);
-        public Selectable FindSelectableOnLeft() => FindSelectable(Vector3.left, navigation.selectOnLeft, Navigation.Mode.Horizontal);
-        public Selectable FindSelectableOnRight() => FindSelectable(Vector3.right, navigation.selectOnRight, Navigation.Mode.Horizontal);
+        public Selectable FindSelectableOnUp() => FindSelectable(Vector3.up, navigation.selectOnUp);
+        public Selectable FindSelectableOnDown() => FindSelectable(Vector3.down, navigation.selectOnDown);
+        public Selectable FindSelectableOnLeft() => FindSelectable(Vector3.left, navigation.selectOnLeft);
+        public Selectable FindSelectableOnRight() => FindSelectable(Vector3.right, navigation.selectOnRight);
 
         // Explicit navigation gives its target; otherwise the active interactable Selectable that lies
-        // most nearly along the direction and nearest (score = dot / distance^2), if the mode allows the axis.
-        Selectable FindSelectable(Vector3 localDirection, Selectable explicitTarget, Navigation.Mode axis)
+        // most nearly along the direction and nearest (score = dot / distance^2).
+        Selectable FindSelectable(Vector3 localDirection, Selectable explicitTarget)
         {
             if (navigation.mode == Navigation.Mode.Explicit) return explicitTarget;
-            if ((navigation.mode & axis) == 0) return null;
             Vector3 direction = transform.rotation * localDirection, from = transform.position;
             Selectable best = null;
             float bestScore = 0f;
             foreach (var other in FindObjectsByType<Selectable>(FindObjectsSortMode.None))
             {
-                if (other == this || !other.interactable || !other.isActiveAndEnabled || other.navigation.mode == Navigation.Mode.None) continue;
+                if (other == this || !other.interactable || !other.isActiveAndEnabled) continue;
                 Vector3 offset = other.transform.position - from;
                 float along = Vector3.Dot(direction, offset);
                 if (along <= 0f) continue;
@@ -89,7 +87,7 @@ namespace UnityEngine.UI
         {
         }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 
     public class Slider : Selectable

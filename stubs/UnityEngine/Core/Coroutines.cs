@@ -30,7 +30,6 @@ namespace UnityEngine
         internal bool done;
         public bool isDone => done;
         public float progress => progressValue;
-        public bool allowSceneActivation { get; set; } = true;
         internal void Finish() { progressValue = 1f; done = true; }
     }
 }

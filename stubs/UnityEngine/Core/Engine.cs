@@ -57,15 +57,13 @@ namespace Stubs
             return null;
         }
 
-        internal static bool Send(MonoBehaviour mb, string name, object value)
+        internal static void Send(MonoBehaviour mb, string name, object value)
         {
             var t = mb.GetType();
             var m1 = Find(t, name, 1);
             if (m1 != null && (value == null ? !m1.GetParameters()[0].ParameterType.IsValueType : m1.GetParameters()[0].ParameterType.IsInstanceOfType(value)))
-            { Call(mb, m1, value, true); return true; }
-            var m0 = Find(t, name, 0);
-            if (m0 != null) { Call(mb, m0); return true; }
-            return false;
+            { Call(mb, m1, value, true); return; }
+            Call(mb, Find(t, name, 0));
         }
     }
 
@@ -381,7 +379,7 @@ namespace Stubs
     {
         internal sealed class Entry { internal string name; internal Action maker; }
         internal static readonly List<Entry> registered = new List<Entry>();
-        static readonly List<(AsyncOperation op, Entry e, LoadSceneMode mode, int frame)> loading = new List<(AsyncOperation, Entry, LoadSceneMode, int)>();
+        static readonly List<(AsyncOperation op, Entry e, int frame)> loading = new List<(AsyncOperation, Entry, int)>();
 
         internal static Entry Find(string name, int index)
         {
@@ -407,10 +405,10 @@ namespace Stubs
             SceneManager.RaiseLoaded(new Scene(scene), mode);
         }
 
-        internal static AsyncOperation LoadAsync(Entry e, LoadSceneMode mode)
+        internal static AsyncOperation LoadAsync(Entry e)
         {
             var op = new AsyncOperation();
-            if (e != null) loading.Add((op, e, mode, Engine.frameCount));
+            if (e != null) loading.Add((op, e, Engine.frameCount));
             return op;
         }
 
@@ -419,9 +417,8 @@ namespace Stubs
             foreach (var l in loading.ToArray())
             {
                 if (l.frame >= Engine.frameCount) continue;
-                if (!l.op.allowSceneActivation) { l.op.progressValue = 0.9f; continue; }
                 loading.Remove(l);
-                Load(l.e, l.mode);
+                Load(l.e, LoadSceneMode.Single);
                 l.op.Finish();
             }
         }

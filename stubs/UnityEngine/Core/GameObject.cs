@@ -62,13 +62,10 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => tr.FindAllInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => tr.FindAllInChildren<T>(includeInactive);
 
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName, object value)
         {
-            bool any = false;
             foreach (var c in components.ToArray())
-                if (c is MonoBehaviour mb && !mb.destroyed) any |= Messages.Send(mb, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError($"SendMessage {methodName} has no receiver!");
+                if (c is MonoBehaviour mb && !mb.destroyed) Messages.Send(mb, methodName, value);
         }
 
         public static GameObject Find(string name) => Engine.FindGameObject(name);

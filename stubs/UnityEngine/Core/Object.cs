@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (core module): UnityEngine.Object with Unity's null rule, Destroy, Instantiate, Find*.
 using System;
-using System.Collections.Generic;
 using Stubs;
 
 namespace UnityEngine
@@ -46,9 +45,7 @@ namespace UnityEngine
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude, sortMode);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
-            var list = Engine.FindAll<T>(findObjectsInactive == FindObjectsInactive.Include);
-            if (sortMode == FindObjectsSortMode.InstanceID) list.Sort((a, b) => a.instanceId.CompareTo(b.instanceId));
-            return list.ToArray();
+            return Engine.FindAll<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
         }
         public static T FindFirstObjectByType<T>() where T : Object => FindFirstObjectByType<T>(FindObjectsInactive.Exclude);
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object

@@ -20,8 +20,8 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => new Scene(SceneData.Active);
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.Load(Scenes.Find(sceneName, -1), mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.Load(Scenes.Find(null, sceneBuildIndex), mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Scenes.LoadAsync(Scenes.Find(sceneName, -1), mode);
+        public static void LoadScene(int sceneBuildIndex) => Scenes.Load(Scenes.Find(null, sceneBuildIndex), LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => Scenes.LoadAsync(Scenes.Find(sceneName, -1));
 
         internal static void ClearEvents() { sceneLoaded = null; activeSceneChanged = null; }
         internal static void RaiseLoaded(Scene s, LoadSceneMode m) => sceneLoaded?.Invoke(s, m);

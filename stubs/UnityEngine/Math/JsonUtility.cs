@@ -17,11 +17,11 @@ namespace UnityEngine
         const int MaxDepth = 10;
         static readonly ConcurrentDictionary<Type, FieldInfo[]> fieldCache = new ConcurrentDictionary<Type, FieldInfo[]>();
 
-        public static string ToJson(object obj, bool prettyPrint = false)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             var buffer = new ArrayBufferWriter<byte>();
-            var options = new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+            var options = new JsonWriterOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
             using (var writer = new Utf8JsonWriter(buffer, options)) WriteObject(writer, obj, 0);
             return Encoding.UTF8.GetString(buffer.WrittenSpan);
         }

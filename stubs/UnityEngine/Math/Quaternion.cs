@@ -41,7 +41,6 @@ namespace UnityEngine
                 else ey = Math.Atan2(-2 * (qx * qz - qw * qy), 1 - 2 * (qy * qy + qz * qz));
                 return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
             }
-            set => this = Euler(value);
         }
 
         static float Wrap360(double radians)
@@ -164,10 +163,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        // Equal when they are (nearly) the same four numbers; q and -q are not equal, as in Unity.
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public override bool Equals(object o) => o is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w;
         public override int GetHashCode() => HashCode.Combine(x, y, z, w);

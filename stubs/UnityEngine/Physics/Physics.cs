@@ -65,9 +65,8 @@ namespace UnityEngine
         // Touched by Rigidbody and Collider so the step is hooked up as soon as either exists.
         internal static void Hook() { }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+            => Raycast(origin, direction, out _, maxDistance, layerMask);
 
         // Nearest hit among the enabled colliders on the mask's layers; triggers count unless asked to be ignored.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
@@ -171,9 +170,9 @@ namespace UnityEngine
         {
             if (!c) return;
             GameObject go = c.gameObject;
-            go.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            go.SendMessage(message, arg);
             Rigidbody r = c.attachedRigidbody;
-            if (r != null && r.gameObject != go) r.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+            if (r != null && r.gameObject != go) r.gameObject.SendMessage(message, arg);
         }
     }
 }

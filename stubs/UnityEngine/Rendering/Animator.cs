@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorUpdateMode { Normal, UnscaledTime }
+    public enum AnimatorUpdateMode { UnscaledTime }
 
     public class Animator : Behaviour
     {

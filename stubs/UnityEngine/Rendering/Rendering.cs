@@ -82,7 +82,7 @@ namespace UnityEngine
         public bool flipX;
     }
 
-    public enum LineAlignment { View, TransformZ }
+    public enum LineAlignment { TransformZ }
 
     public class TrailRenderer : Renderer
     {

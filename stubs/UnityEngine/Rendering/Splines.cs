@@ -33,7 +33,7 @@ namespace UnityEngine.Splines
     public class SplineContainer : MonoBehaviour
     {
         Spline spline = new Spline();
-        public Spline Spline { get => spline; set => spline = value; }
+        public Spline Spline => spline;
 
         // t (0..1, by length) along the spline, in world space.
         public float3 EvaluatePosition(float t) => transform.TransformPoint(Spline.EvaluatePosition(t));
@@ -57,7 +57,7 @@ namespace UnityEngine.Splines
         }
 
         // Nearest point on the segments to point; t is its fraction of the length; returns the distance to it.
-        public static float GetNearestPoint(Spline spline, float3 point, out float3 nearest, out float t, int resolution = 4, int iterations = 2)
+        public static float GetNearestPoint(Spline spline, float3 point, out float3 nearest, out float t)
         {
             Vector3 p = point;
             Vector3 best = spline.Count > 0 ? spline.Point(0) : Vector3.zero;
