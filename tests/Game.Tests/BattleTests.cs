@@ -174,10 +174,7 @@ public class BattleTests : GameTest
     public void B2_TheFasterCarBumpsTheOtherAndIsItsLastAttacker()
     {
         StartBattle();
-        // Client 1 runs its car's cooldown out.
-        Host.SetLocalClient(1);
-        Host.Run(0.5f);
-        Host.SetLocalClient(0);
+        cars[1].safecooldown = 0; // run out on its owner's side
 
         DriveIntoFriend();
 

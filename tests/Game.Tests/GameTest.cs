@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Stubs;
 using Xunit;
 
@@ -25,5 +26,17 @@ public abstract class GameTest : IDisposable
         Host.Reset();
         if (Directory.Exists(dataPath))
             Directory.Delete(dataPath, true);
+    }
+}
+
+/// <summary>Reads what the game stored in a field, private ones included.</summary>
+public static class FieldReader
+{
+    public static T Get<T>(this object target, string field)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+            if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo info)
+                return (T)info.GetValue(target);
+        throw new ArgumentException(target.GetType().Name + " has no field " + field);
     }
 }

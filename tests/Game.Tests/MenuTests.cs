@@ -84,8 +84,6 @@ public class MenuTests : GameTest
     [Fact]
     public void M2_SettingsTabShowsItsPanelAndColoursItsTab()
     {
-        SceneManager.LoadScene(KartScenes.Menu);
-        Host.Step();
         GameObject settings = new GameObject("Settings", typeof(Canvas), typeof(SettingsSceneSwap));
         SettingsSceneSwap swap = settings.GetComponent<SettingsSceneSwap>();
         var panels = new List<GameObject>();

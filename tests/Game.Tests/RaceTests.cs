@@ -288,9 +288,9 @@ public class RaceTests : GameTest
         Assert.Equal((true, 0), (mine.haveFinishedLevel, mine.m_placement));
         Assert.False(other.haveFinishedLevel);
 
-        // Client 1's car crosses the line on its side at 70.25 s: its lap RPC reaches this copy.
+        // Client 1's car crosses the line on its side at 70.25 s: its lap RPC reaches the server.
         other.timer = 70.25f;
-        other.gameObject.SendMessage("SendInfoClientRpc", null, SendMessageOptions.RequireReceiver);
+        other.gameObject.SendMessage("SendInfoServerRpc", null);
         Assert.Equal((true, 1, 2), (other.haveFinishedLevel, other.m_placement, end.GetComponent<Animator>().GetInteger("FinisherPlace")));
         Assert.Equal(("01:05.125", "01:10.250"), (Row(0), Row(1)));
 

@@ -87,7 +87,7 @@ public class SessionFlowTests : GameTest
         SceneManager.sceneLoaded += (scene, _) => { if (scene.name == KartScenes.Map) new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork)); };
         Assert.True(Program.StartSolo("TimeTrial"));
         CarData car = Object.FindAnyObjectByType<CarData>();
-        // With one player the map's StartWithoutNetwork starts the countdown as well as the load's end.
+        // With one player, StartWithoutNetwork starts the countdown too.
         Assert.Equal(2, Host.AnimatorTriggers(Object.FindAnyObjectByType<Speedometer>().GetComponent<Animator>()).Count(t => t == "CountdownStart"));
         Assert.False(Object.FindAnyObjectByType<LoaddingScreenManager>().LoadingCanvas.enabled);
         Assert.False(car.GetComponent<CarController>().enabled);

@@ -64,8 +64,9 @@ public class SurvivalTests : GameTest
         GameObject end = endMenu.Child("SurvivalEnd", typeof(EndOfLevelSurvival));
         GameObject wait = end.Child("Wait");
         wait.Child("Text_Score", typeof(TextMeshProUGUI)).Child("New_Record", typeof(Image));
-        wait.Child("Buttons").Child("Continue", typeof(Image), typeof(Button));
-        wait.transform.Find("Buttons").gameObject.Child("Restart", typeof(Image), typeof(Button));
+        GameObject buttons = wait.Child("Buttons");
+        buttons.Child("Continue", typeof(Image), typeof(Button));
+        buttons.Child("Restart", typeof(Button));
         new GameObject("EventSystem", typeof(EventSystem));
         end.GetComponent<EndOfLevelSurvival>()
             .Set("playerRankVisual", wait.Child("Rank", typeof(Image)))
@@ -142,13 +143,11 @@ public class SurvivalTests : GameTest
         Assert.Matches("^0\\d{5}$", Text("SurvivalEnd/Wait/Text_Score"));
         Assert.InRange(int.Parse(Text("SurvivalEnd/Wait/Text_Score")), score - 500, score);
 
-        // The run ends once: the car is counted once and the player's move to another button holds.
-        GameObject restart = GameObject.Find("SurvivalEnd/Wait/Buttons/Restart");
-        restart.GetComponent<Button>().Select();
+        // The run ends once: the car counts once and a move to another button holds.
+        Button restart = Find<Button>("SurvivalEnd/Wait/Buttons/Restart");
+        restart.Select();
         Host.Run(1f);
-        Assert.Equal(0f, car.timer);
-        Assert.Equal(1, GameData.Instance.playerfinishCount);
-        Assert.Same(restart, EventSystem.current.currentSelectedGameObject);
+        Assert.Equal((0f, 1, restart.gameObject), (car.timer, GameData.Instance.playerfinishCount, EventSystem.current.currentSelectedGameObject));
     }
 
     [Fact]

@@ -50,7 +50,7 @@ public class WorldTests : GameTest
                 .Set("terrain", terrain).Set("mapAsset", asset.transform).Set("transitionDistance", 8f).Set("noiseScale", 16f);
         });
 
-        // Noise 16 over 32 steps puts every even sample on a lattice point, where the noise is 0.5: 0.5 * 5 m / 20 m.
+        // Noise 16 over 32 steps: even samples are on lattice points, where noise is 0.5 (* 5 m / 20 m).
         float[,] h = terrain.terrainData.GetHeights(0, 0, 33, 33);
         Assert.Equal(0.125f, h[2, 4], 5);
         Assert.Equal(0.125f, h[30, 16], 5);
