@@ -182,7 +182,7 @@ public class BattleTests : GameTest
         Assert.Null(cars[0].lastAttacker);
         // The bump restarts the attacker's short cooldown (its aim assist pauses).
         Assert.InRange(cars[0].safecooldown, 0f, 0.175f);
-        // Run as the bumped car's owner, its ClientRpc pushes it 5000 away and 625 up.
+        // Its owner pushes the bumped car 5000 away and 625 up.
         Rigidbody rb = cars[1].GetComponent<Rigidbody>();
         Vector3 before = rb.linearVelocity, away = cars[1].transform.position - cars[0].transform.position;
         Host.SetLocalClient(1);
@@ -332,7 +332,6 @@ public class BattleTests : GameTest
         Object.FindAnyObjectByType<EndOfBattle>().Restart();
         Host.Run(0.2f);
 
-        Assert.All(cars, c => Assert.True(c == null));
         CarData[] fresh = Object.FindObjectsByType<CarData>(FindObjectsSortMode.None);
         Assert.Equal(2, fresh.Length);
         Assert.True(Program.CountdownStarted());

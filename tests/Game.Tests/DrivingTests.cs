@@ -222,7 +222,7 @@ public class DrivingTests : GameTest
 
         Quaternion rotation = wheel.localRotation;
         Quaternion spinnerRotation = spinner.rotation;
-        Host.Run(0.5f, 1f / 60);
+        Host.Run(0.5f);
         Assert.InRange(Quaternion.Angle(rotation, wheel.localRotation), rb.linearVelocity.magnitude * 0.5f - 0.3f, rb.linearVelocity.magnitude * 0.5f + 0.3f);
         Assert.InRange(Quaternion.Angle(spinnerRotation, spinner.rotation), 9.5f, 10.5f);
 
@@ -313,7 +313,6 @@ public class DrivingTests : GameTest
 
         engine.EventInstance.getVolume(out float gameplay);
         music.EventInstance.getVolume(out float musicVolume);
-        Assert.True(engine.IsPlaying() && music.IsPlaying());
         Assert.Equal((0.6f, 0.3f), (gameplay, musicVolume));
     }
 

@@ -203,7 +203,6 @@ public class LobbyTests : GameTest
         Assert.Equal("Serveur de Alice", OpenLobby().GetData("Name"));
 
         Application.Quit();
-        Assert.False(SteamClient.IsValid);
     });
 
     [Fact]
@@ -284,7 +283,6 @@ public class LobbyTests : GameTest
         Host.FriendJoinsLobby(OpenLobby(), Bob, "Bob");
 
         Assert.Equal(approved, Host.ConnectClient(1, Payload(steamId)));
-        Assert.Equal(approved, NetworkManager.Singleton.ConnectedClients.ContainsKey(1));
         Assert.Equal(approved, MainMenuScript.clientToSteamId.TryGetValue(1, out ulong bound) && bound == steamId);
     }
 

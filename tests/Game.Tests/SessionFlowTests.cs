@@ -84,7 +84,7 @@ public class SessionFlowTests : GameTest
     [Fact]
     public void S4_CountdownEndFreesTheCar()
     {
-        SceneManager.sceneLoaded += (scene, _) => { if (scene.name == KartScenes.Map) new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork)); };
+        SceneManager.sceneLoaded += (scene, _) => new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork));
         Assert.True(Program.StartSolo("TimeTrial"));
         CarData car = Object.FindAnyObjectByType<CarData>();
         // With one player, StartWithoutNetwork starts the countdown too.
