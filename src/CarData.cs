@@ -163,8 +163,6 @@ public class CarData : NetworkBehaviour
 
                 if (timer <= 0 && !haveFinishedLevel)
                 {
-                    timer = 0;
-
                     haveFinishedLevel = true;
                     GameData.Instance.playerfinishCount++;
                     GamemodeManager.Instance.TriggerEndMenu(this);
