@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Stubs;
 using Xunit;
 
@@ -32,11 +31,5 @@ public abstract class GameTest : IDisposable
 /// <summary>Reads what the game stored in a field, private ones included.</summary>
 public static class FieldReader
 {
-    public static T Get<T>(this object target, string field)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-            if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is FieldInfo info)
-                return (T)info.GetValue(target);
-        throw new ArgumentException(target.GetType().Name + " has no field " + field);
-    }
+    public static T Get<T>(this object target, string field) => (T)SceneFile.Field(target, field).GetValue(target);
 }
