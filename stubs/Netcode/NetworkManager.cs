@@ -111,11 +111,11 @@ namespace Unity.Netcode
             if (ConnectedClients.Remove(id, out var c)) clientList.Remove(c);
         }
 
-        // Spawns the loaded scenes' NetworkObjects that are not spawned yet, owned by the server.
+        // Spawns the loaded scenes' NetworkObjects that are not spawned yet, owned by the server; one once spawned by Spawn or SpawnAsPlayerObject is not a scene object.
         internal void SpawnSceneObjects()
         {
             foreach (var no in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None))
-                if (!no.IsSpawned) no.SpawnInternal(ServerClientId, true, false);
+                if (!no.IsSpawned && !no.SpawnedDynamically) no.SpawnInternal(ServerClientId, true, false);
         }
     }
 

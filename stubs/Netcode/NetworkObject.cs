@@ -12,6 +12,7 @@ namespace Unity.Netcode
         [NonSerialized] ulong owner;
         [NonSerialized] internal bool IsSceneObject;
         [NonSerialized] internal bool DestroyWithScene;
+        [NonSerialized] internal bool SpawnedDynamically;
         [NonSerialized] NetworkManager manager;
         [NonSerialized] List<NetworkBehaviour> behaviours;
 
@@ -45,6 +46,7 @@ namespace Unity.Netcode
             id = nm.SpawnManager.NextId++;
             owner = ownerId;
             IsSceneObject = sceneObject;
+            SpawnedDynamically |= !sceneObject;
             DestroyWithScene = sceneObject || destroyWithScene;
             spawned = true;
             nm.SpawnManager.SpawnedObjects[id] = this;

@@ -34,6 +34,16 @@ public class RaceTests : GameTest
     static Transform Find(string path) => GameObject.Find(path)?.transform;
     static string Text(string path) => Find(path).GetComponent<TMP_Text>().text;
 
+    // What the console shows while the game does leave.
+    static string Logged(Action leave)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { leave(); } finally { Console.SetOut(console); }
+        return log.ToString();
+    }
+
     // Save.json; menu: best-time previews (one per map); map HUD: personal best and lap labels.
     void BestTimeLabels(string save)
     {
@@ -294,8 +304,7 @@ public class RaceTests : GameTest
         Assert.Equal((true, 1, 2), (other.haveFinishedLevel, other.m_placement, end.GetComponent<Animator>().GetInteger("FinisherPlace")));
         Assert.Equal(("01:05.125", "01:10.250"), (Row(0), Row(1)));
 
-        end.LoadTitleScene(KartScenes.Menu);
-        Host.Run(0.2f);
+        Assert.DoesNotContain("Exception", Logged(() => { end.LoadTitleScene(KartScenes.Menu); Host.Run(0.2f); }));
         Assert.Equal(KartScenes.Menu, SceneManager.GetActiveScene().name);
     }
 
@@ -416,8 +425,7 @@ public class RaceTests : GameTest
         menu.ReloadTheScene();
         Host.Run(0.5f);
         Any<PauseMenu>().Pause();
-        Any<PauseMenu>().LoadTargetScene(KartScenes.Menu);
-        Host.Run(0.2f);
+        Assert.DoesNotContain("Exception", Logged(() => { Any<PauseMenu>().LoadTargetScene(KartScenes.Menu); Host.Run(0.2f); }));
         Assert.Equal((1f, KartScenes.Menu), (Time.timeScale, SceneManager.GetActiveScene().name));
     }
 }
