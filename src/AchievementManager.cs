@@ -113,12 +113,11 @@ public class AchievementManager : MonoBehaviour
     {
         foreach (Achievement achievement in achievements)
         {
-            // Clearing a per-level objective also drops its validation; other objectives keep
-            // theirs.
+            // Clearing a per-level objective keeps its validation: an earned achievement stays
+            // earned.
             if (achievement.objective.isResetAtEndOfLevel && achievement.objective.currentAmount > 0 )
             {
                 achievement.objective.currentAmount = 0;
-                achievement.isValidated = false;
             }
         }
     }
@@ -192,15 +191,14 @@ public class AchievementManager : MonoBehaviour
     {
         foreach (Achievement achievement in achievements)
         {
-            // A per-level objective that is not met loses its progress. Met inverted ones are
-            // validated here, since they only count once the level is over. A met non-inverted
-            // per-level objective is left as is.
+            // A per-level objective that is not met loses its progress, but not a validation
+            // earned in an earlier level. Met inverted ones are validated here, since they only
+            // count once the level is over. A met non-inverted per-level objective is left as is.
             if(achievement.objective.isResetAtEndOfLevel)
             {
                 if(!achievement.objective.isCompleted())
                 {
                     achievement.objective.currentAmount = 0;
-                    achievement.isValidated = false;
                 }
                 else if(achievement.objective.isInverted)
                 {

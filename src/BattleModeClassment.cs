@@ -23,10 +23,10 @@ public class BattleModeClassment : NetworkBehaviour
     async void Start()
     {
         Lobby? targetLobby = LobbyManager.Instance.CurrentLobby;
-        _ = Unity.Netcode.NetworkManager.Singleton.ConnectedClientsList;
 
         // kill and playerInfo get one entry per member in lobby order. UpdateKillUI indexes them
-        // by position in ConnectedClientsList, so both orders are assumed to match.
+        // by the scorer's car id, its place in the server's ConnectedClientsList when the cars
+        // were spawned, so both orders are assumed to match.
         foreach (var member in targetLobby.Value.Members)
         {
             GameObject delta = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
@@ -58,11 +58,12 @@ public class BattleModeClassment : NetworkBehaviour
     {
         Debug.Log("UpdateKillUI called with id: " + id);
 
-        IReadOnlyList<NetworkClient> clients = NetworkManager.Singleton.ConnectedClientsList;
-
-        for (int i = 0; i < clients.Count; i++)
+        // The connected-client list is the server's alone; every peer has the cars, hidden ones
+        // included.
+        foreach (CarData car in FindObjectsByType<CarData>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
-            if (clients[i].ClientId == id)
+            int i = car.id;
+            if (car.NetworkObject.OwnerClientId == id)
             {
                 kill[i]++;
                 playerInfo[i].kill.text = kill[i].ToString();

@@ -115,9 +115,8 @@ public class BoosterUI : MonoBehaviour
         }
         else
         {
-            // Goes past 1 after 1.5 s. At 3 s this gives 2, and Image clamps the fill it receives
-            // to 1.
-            value = driftTime / 1.5f; // constant
+            // Full at 1.5 s and held there, so the unused quarter of the gauge stays empty.
+            value = Mathf.Clamp01(driftTime / 1.5f); // constant
         }
 
         // The gauge graphic uses only three quarters of the fill, so a full charge shows 0.75.

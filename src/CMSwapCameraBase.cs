@@ -78,7 +78,7 @@ public class CMSwapCameraBase : MonoBehaviour
         Vector3 dir = Vector3.Normalize(carVelocity);
 
         // If the player is in reverse 
-        if (Vector3.Dot(dirFront,dir) < 0 && move.ReadValue<Vector2>().y == -1)
+        if (Vector3.Dot(dirFront,dir) < 0 && move.ReadValue<Vector2>().y < 0)
         {
             // Camera in reverse is on
             retro.Prioritize();

@@ -56,6 +56,12 @@ public class CarAttack : NetworkBehaviour
 			break;
 		}
 	}
+	// A car that starts after the others joins their lists too.
+	foreach (CarAttack cara in allPlayers)
+	{
+		if (!cara.allPlayers.Contains(this))
+			cara.allPlayers.Add(this);
+	}
     }
 	
 	
@@ -71,6 +77,9 @@ public class CarAttack : NetworkBehaviour
 		GameObject nearestCar = null;
 		foreach (CarAttack target in allPlayers)
         {
+            // A car destroyed since (its player left) is skipped.
+            if (target == null)
+                continue;
             float distance = Vector3.Distance(transform.position, target.transform.position);
             if (distance < cara)
             {

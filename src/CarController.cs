@@ -148,7 +148,8 @@ public class CarController : NetworkBehaviour
         brake = InputSystem.actions.FindAction("Brake");
         look = InputSystem.actions.FindAction("Rotate");
         
-        if (IsOwner)
+        // Without a NetworkManager nothing owns the car, and the solo car is the controlling one.
+        if (!multiPlayerMode || IsOwner)
         {
             gameObject.GetComponent<FMODUnity.StudioListener>().enabled = true;
             gameObject.GetComponent<CameraAsgnier>().enabled = true;
@@ -862,8 +863,12 @@ public class CarController : NetworkBehaviour
             return false;
     }
 
-    void OnDestroy()
+    public override void OnDestroy()
     {
-        transform.GetComponent<NetworkObject>().Despawn();
+        // Only the server despawns, and only a car still spawned; the network teardown of the
+        // base class runs too.
+        if (IsServer && IsSpawned)
+            transform.GetComponent<NetworkObject>().Despawn();
+        base.OnDestroy();
     }
 }

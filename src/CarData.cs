@@ -47,9 +47,10 @@ public class CarData : NetworkBehaviour
         m_mapAdvencementPercentage = 0;
     }
 
-    private void OnDestroy()
+    public override void OnDestroy()
     {
         SceneManager.activeSceneChanged -= HandleActiveSceneChanged;
+        base.OnDestroy();
     }
 
     void HandleActiveSceneChanged(Scene current, Scene next)
@@ -147,9 +148,10 @@ public class CarData : NetworkBehaviour
 
         if (GamemodeManager.Instance.modeName != "Survival")
         {
-            // && binds before ||, so the chronometer runs when all players are connected and this
-            // car has not finished, or whenever exactly one client is connected.
-            if (GameData.Instance.allPlayersIsConnected == true && !haveFinishedLevel || NetworkManager.Singleton.ConnectedClientsList.Count == 1) // chronometer
+            // The chronometer runs until this car has finished, once all players are connected, or
+            // alone: with no session, or on a server with exactly one client (only a server may
+            // read that list).
+            if ((GameData.Instance.allPlayersIsConnected == true || NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1) && !haveFinishedLevel) // chronometer
             {
                 timer += Time.deltaTime;
             }
@@ -229,9 +231,9 @@ public class CarData : NetworkBehaviour
                 RemoveHP(1);
             }
         }
-        // A wall hit costs 1 HP, then walls deal no damage for invicibilityTimeAmount seconds (2
-        // by default).
-        if (collision.gameObject.tag == "Wall" && GamemodeManager.Instance.modeName == "Survival" && invicibilityTime<= 0)
+        // A wall hit costs the owner's car 1 HP, then walls deal no damage for
+        // invicibilityTimeAmount seconds (2 by default).
+        if (collision.gameObject.tag == "Wall" && GamemodeManager.Instance.modeName == "Survival" && invicibilityTime<= 0 && IsOwner)
         {
             RemoveHP(1);
             invicibilityTime = invicibilityTimeAmount;

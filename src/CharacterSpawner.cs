@@ -50,8 +50,12 @@ public class CharacterSpawner : NetworkBehaviour
         
         if(instanceCinematique != null)
         {
-            // The intro is despawned before the cars appear.
-            instanceCinematique.GetComponent<NetworkObject>().Despawn();
+            // The intro is despawned before the cars appear; one without a NetworkObject was never
+            // spawned, so it is only destroyed.
+            if (instanceCinematique.GetComponent<NetworkObject>() != null)
+                instanceCinematique.GetComponent<NetworkObject>().Despawn();
+            else
+                Destroy(instanceCinematique);
         }
         
         SpawnPlayers();
@@ -96,8 +100,10 @@ public class CharacterSpawner : NetworkBehaviour
                 }
             }
             
-            // playerSkin needs an entry for every client index.
-            myCharacter.GetComponent<SetSkin>().SetSkinId(LobbyManager.Instance.playerSkin[index]);
+            // playerSkin needs an entry for every client index. Without a LobbyManager the car
+            // keeps its prefab skin.
+            if (LobbyManager.Instance != null)
+                myCharacter.GetComponent<SetSkin>().SetSkinId(LobbyManager.Instance.playerSkin[index]);
             
             
             index+=1;

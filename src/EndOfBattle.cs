@@ -107,8 +107,9 @@ public class EndOfBattle : MonoBehaviour
         {
             NetworkManager.Singleton.SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
         }
-        // This runs on every caller, while only the server switched scenes above.
-        allUI.Despawn();
+        // Only the server switched scenes above and may despawn; every caller closes its screen.
+        if (NetworkManager.Singleton.IsServer)
+            allUI.Despawn();
         Destroy(gameObject);
     }
 }

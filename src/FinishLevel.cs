@@ -38,22 +38,22 @@ public class FinishLevel : NetworkBehaviour
 
         finalLineSegment.x = perpendicularVector.x - finalLineLeft.x;
         finalLineSegment.y = perpendicularVector.y - finalLineLeft.z;
-        finalLineNormalised = finalLineSegment;
-        Vector2.Normalize(finalLineNormalised);
+        finalLineNormalised = Vector2.Normalize(finalLineSegment);
 
         SetBanner();
 
-        // Adds one PlayerScore per connected client to GameData.Instance.playersData. This happens
-        // only when a NetworkManager exists.
+        // Adds one PlayerScore per player's car to GameData.Instance.playersData. This happens
+        // only when a NetworkManager exists. The cars are read instead of the connected-client
+        // list, which only the server may read.
         if (NetworkManager.Singleton != null)
         {
             int i = 0;
-            foreach (NetworkClient client in NetworkManager.Singleton.ConnectedClients.Values)
+            foreach (CarData car in FindObjectsByType<CarData>(FindObjectsSortMode.None))
             {
-                GameObject player = client.PlayerObject.gameObject;
+                GameObject player = car.gameObject;
                 GameData.PlayerScore newPlayerScore = new GameData.PlayerScore();
                 newPlayerScore.playerObject = player;
-                newPlayerScore.clientId = client.ClientId;
+                newPlayerScore.clientId = car.NetworkObject.OwnerClientId;
                 
                 GameData.Instance.playersData.Add(newPlayerScore);
                 i++;

@@ -53,8 +53,10 @@ public class GameData : NetworkBehaviour
 
     void Update()
     {
+        // Only the server may read the connected-client list; elsewhere the players are counted by
+        // their cars, once a car has finished.
         if(GamemodeManager.Instance.modeName != "Battle")
-            if(playerfinishCount == NetworkManager.Singleton.ConnectedClients.Count)
+            if(playerfinishCount > 0 && playerfinishCount == (IsServer ? NetworkManager.Singleton.ConnectedClients.Count : FindObjectsByType<CarData>(FindObjectsSortMode.None).Length))
                 ShowLevelFinished();
     }
 
@@ -177,10 +179,11 @@ public class GameData : NetworkBehaviour
     public void ActiveAllPlayerClientRpc()
     {
         CarController playerController;
-        // Solo path, taken with no NetworkManager or exactly one client: only the first
-        // CarController found is enabled. Survival starts its timer at the mode's time limit;
+        // Solo path, taken with no NetworkManager or session, or a server with exactly one
+        // client (a client of someone else is never alone): only the first CarController found
+        // is enabled. Survival starts its timer at the mode's time limit;
         // other modes start at 0.
-        if (NetworkManager.Singleton == null || NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
         {
             playerController = FindFirstObjectByType<CarController>();
             var timer = FindFirstObjectByType<Timer>();

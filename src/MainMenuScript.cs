@@ -217,6 +217,8 @@ public class MainMenuScript : NetworkBehaviour {
                     LobbyManager.Instance.playerSkin[memberIndex] = skinId;
                 }
                 else {
+                    // Members before this one without an entry keep the default skin 0.
+                    while (LobbyManager.Instance.playerSkin.Count < memberIndex) LobbyManager.Instance.playerSkin.Add(0);
                     LobbyManager.Instance.playerSkin.Add(skinId);
                 }
                 break;

@@ -10,8 +10,8 @@ using UnityEngine.InputSystem.UI;
 using Unity.Mathematics;
     
 /// <summary>
-/// Pauses the game. Time freezes only with no NetworkManager or exactly one connected client, so a
-/// multiplayer session keeps running.
+/// Pauses the game. Time freezes only with no NetworkManager or session, or on a server with exactly
+/// one connected client, so a multiplayer session keeps running.
 /// </summary>
 public class PauseMenu : NetworkBehaviour
 {
@@ -56,15 +56,21 @@ public class PauseMenu : NetworkBehaviour
 
     public void Resume()
     {
+        // The menu's resume button ends the pause as the pause key does.
+        isPaused = false;
+        FindAnyObjectByType<InputSystemUIInputModule>().enabled = false;
         pauseMenuUI.SetTrigger("Exit");
-        if (NetworkManager.Singleton == null || NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
         {
             Time.timeScale = 1;
         }
 
         for (int i = 0; i < anotherCanvas.Count; i++)
         {
-            anotherCanvas[i].gameObject.SetActive(true);
+            if (anotherCanvas[i] != null)
+            {
+                anotherCanvas[i].gameObject.SetActive(true);
+            }
         }
     }
 
@@ -80,15 +86,15 @@ public class PauseMenu : NetworkBehaviour
 
         for (int i = 0; i < anotherCanvas.Count; i++)
         {
-            // Null and already-hidden canvases are skipped here, but Resume reactivates every
-            // entry in the list.
+            // Null and already-hidden canvases are skipped here; Resume reactivates every entry
+            // but the null ones.
             if (anotherCanvas[i] != null && anotherCanvas[i].isActiveAndEnabled)
             {
                 anotherCanvas[i].gameObject.SetActive(false);
             }
         }
 
-        if (NetworkManager.Singleton == null || NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
         {
             Time.timeScale = 0f;
         }

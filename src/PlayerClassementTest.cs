@@ -21,7 +21,8 @@ public class PlayerClassementTest : MonoBehaviour
     void Update()
     {
 
-        // The list is only fetched while empty, so cars added later are not picked up.
+        // The list is only fetched while empty (or once a car in it is destroyed), so cars added
+        // later are not picked up.
         if (carDatas.Count <= 0)
         {
             carDatas = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
@@ -34,6 +35,8 @@ public class PlayerClassementTest : MonoBehaviour
             if (data == null)
             {
                 Debug.Log("carDataNULL");
+                // Fetched again next frame without the destroyed car.
+                carDatas.Clear();
                 return;
             }
 

@@ -172,10 +172,10 @@ public class PlayerHP : MonoBehaviour
 
         // Stop any running shake so only one coroutine moves the targets.
         if (shakeRoutine != null) StopCoroutine(shakeRoutine);
-        shakeRoutine = StartCoroutine(ShakeCoroutine(shakeDuration, shakeStrength));
-        // StartCoroutine runs the coroutine up to its first yield before this line. The start
-        // positions have already been captured when the targets are snapped back.
+        // Snapped back first: StartCoroutine runs the coroutine up to its first yield, which
+        // captures the start positions.
         ResetCheck();
+        shakeRoutine = StartCoroutine(ShakeCoroutine(shakeDuration, shakeStrength));
     }
 
     IEnumerator ShakeCoroutine(float _duration, float _strength)

@@ -39,6 +39,9 @@ public class UI_PrintPlayerClassement : MonoBehaviour
                     m_car = car;
                 }
             }
+            // The local car may not be spawned yet.
+            if (m_car == null)
+                return;
         }
 
         // m_placement indexes placementUI: placement 0 shows placementUI[0].

@@ -23,6 +23,8 @@ public class updateMiniMap : MonoBehaviour
     public float miniMapOffsetY;
 
     List<LobbyPlayerItem> iconPreviewCode = new List<LobbyPlayerItem>();
+    // Each remote car's icon, so an icon follows its own car whichever cars come or go.
+    Dictionary<CarData, Transform> remoteIcons = new Dictionary<CarData, Transform>();
 
     void Start()
     {
@@ -36,9 +38,9 @@ public class updateMiniMap : MonoBehaviour
         foreach (CarData carData in Enumerable.ToList(FindObjectsByType<CarData>(FindObjectsSortMode.None)))
         {
            if(!carData.IsOwner){
-                // Remote icons are added as children of the map image. Update expects them from
-                // child index 2 onward, in the order FindObjectsByType returns the cars.
+                // Remote icons are added as children of the map image, one per car present now.
                 var lobbyPlayer = Instantiate(miniMapPlayer, transform.GetChild(0).GetChild(0));
+                remoteIcons[carData] = lobbyPlayer.transform;
                 this.GetComponent<LobbyPlayerItem>().SetPlayerIconOnImage(carData.ownerFriend,lobbyPlayer.transform.GetChild(0).GetComponent<RawImage>());
 
                 lobbyPlayer.transform.Rotate(new Vector3(0,0,90));
@@ -62,8 +64,6 @@ public class updateMiniMap : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        // The first two children of the map image are not remote icons.
-        int playerNum = 2;
         foreach (CarData carData in Enumerable.ToList(FindObjectsByType<CarData>(FindObjectsSortMode.None)))
         {
             if(carData.IsOwner){
@@ -76,13 +76,15 @@ public class updateMiniMap : MonoBehaviour
                         (-carData.transform.position.x + miniMapOffsetY) * miniMapScale,
                         miniMapPlayer.transform.position.z);
             }
-            else{
-                transform.GetChild(0).GetChild(0).GetChild(playerNum).transform.localPosition = new UnityEngine.Vector3(
+            else if(remoteIcons.TryGetValue(carData, out Transform icon)){
+                icon.localPosition = new UnityEngine.Vector3(
                         (carData.transform.position.z + miniMapOffsetX) * miniMapScale,
                         (-carData.transform.position.x + miniMapOffsetY) * miniMapScale,
                         miniMapPlayer.transform.position.z);
-                playerNum++;
             }
         }
+        // The icon of a car that left the game is hidden.
+        foreach (KeyValuePair<CarData, Transform> pair in remoteIcons)
+            if (pair.Key == null) pair.Value.gameObject.SetActive(false);
     }
 }

@@ -10,7 +10,7 @@ namespace Stubs
         public static bool ConnectClient(ulong clientId, byte[] payload = null)
         {
             var nm = NetworkManager.Singleton;
-            if (nm == null || !nm.IsServer || nm.ConnectedClients.ContainsKey(clientId))
+            if (nm == null || !nm.IsServer || nm.Clients.ContainsKey(clientId))
             {
                 Debug.LogWarning($"[Netcode] Client {clientId} cannot connect: no listening server, or id taken.");
                 return false;
@@ -34,14 +34,19 @@ namespace Stubs
         public static void DisconnectClient(ulong clientId)
         {
             var nm = NetworkManager.Singleton;
-            if (nm == null || clientId == NetworkManager.ServerClientId || !nm.ConnectedClients.ContainsKey(clientId)) return;
+            if (nm == null || clientId == NetworkManager.ServerClientId || !nm.Clients.ContainsKey(clientId)) return;
             foreach (var no in new System.Collections.Generic.List<NetworkObject>(nm.SpawnManager.SpawnedObjects.Values))
                 if (no != null && no.OwnerClientId == clientId) no.DespawnInternal(true);
             nm.RemoveClient(clientId);
         }
 
-        // Makes this process act as the given client (IsOwner and RPC senders follow it).
-        public static void SetLocalClient(ulong clientId) => NetworkManager.Singleton.LocalClientId = clientId;
+        // Makes this process act as the given client (IsOwner and RPC senders follow it); with server false, as that
+        // client's own process, which is not the server, on the same objects.
+        public static void SetLocalClient(ulong clientId, bool server = true)
+        {
+            NetworkManager.Singleton.LocalClientId = clientId;
+            NetworkManager.Singleton.IsServer = server;
+        }
 
         public static ulong NetcodeClientTarget => NetworkManager.Singleton.ClientTarget;
         public static byte[] NetcodeClientPayload => NetworkManager.Singleton.ClientPayload;

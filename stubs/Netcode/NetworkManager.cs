@@ -19,15 +19,17 @@ namespace Unity.Netcode
         public Action<ConnectionApprovalRequest, ConnectionApprovalResponse> ConnectionApprovalCallback;
 
         public bool IsListening { get; private set; }
-        public bool IsServer { get; private set; }
+        public bool IsServer { get; internal set; }
         public bool IsClient { get; private set; }
         public bool IsHost => IsServer && IsClient;
         public bool IsConnectedClient { get; private set; }
         public ulong LocalClientId { get; internal set; }
 
-        public readonly Dictionary<ulong, NetworkClient> ConnectedClients = new Dictionary<ulong, NetworkClient>();
+        internal readonly Dictionary<ulong, NetworkClient> Clients = new Dictionary<ulong, NetworkClient>();
         readonly List<NetworkClient> clientList = new List<NetworkClient>();
-        public IReadOnlyList<NetworkClient> ConnectedClientsList => clientList;
+        // Only accessible on the server, as the library documents: elsewhere they throw NotServerException.
+        public IReadOnlyDictionary<ulong, NetworkClient> ConnectedClients => IsServer ? Clients : throw new NotServerException("ConnectedClients should only be accessed on server.");
+        public IReadOnlyList<NetworkClient> ConnectedClientsList => IsServer ? clientList : throw new NotServerException("ConnectedClientsList should only be accessed on server.");
 
         public NetworkSpawnManager SpawnManager { get; } = new NetworkSpawnManager();
         NetworkSceneManager sceneManager;
@@ -92,7 +94,7 @@ namespace Unity.Netcode
             foreach (var no in new List<NetworkObject>(SpawnManager.SpawnedObjects.Values))
                 if (no != null && no.IsSpawned) no.DespawnInternal(!no.IsSceneObject);
             SpawnManager.SpawnedObjects.Clear();
-            ConnectedClients.Clear();
+            Clients.Clear();
             clientList.Clear();
             IsListening = IsServer = IsClient = IsConnectedClient = false;
             LocalClientId = 0;
@@ -102,13 +104,13 @@ namespace Unity.Netcode
         internal void AddClient(ulong id)
         {
             var c = new NetworkClient { ClientId = id };
-            ConnectedClients[id] = c;
+            Clients[id] = c;
             clientList.Add(c);
         }
 
         internal void RemoveClient(ulong id)
         {
-            if (ConnectedClients.Remove(id, out var c)) clientList.Remove(c);
+            if (Clients.Remove(id, out var c)) clientList.Remove(c);
         }
 
         // Spawns the loaded scenes' NetworkObjects that are not spawned yet, owned by the server; one once spawned by Spawn or SpawnAsPlayerObject is not a scene object.
@@ -117,6 +119,11 @@ namespace Unity.Netcode
             foreach (var no in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None))
                 if (!no.IsSpawned && !no.SpawnedDynamically) no.SpawnInternal(ServerClientId, true, false);
         }
+    }
+
+    public class NotServerException : Exception
+    {
+        public NotServerException(string message) : base(message) { }
     }
 
     public class NetworkClient

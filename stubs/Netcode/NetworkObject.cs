@@ -26,7 +26,7 @@ namespace Unity.Netcode
         public void SpawnAsPlayerObject(ulong clientId)
         {
             if (!SpawnInternal(clientId, false, false)) return;
-            if (manager.ConnectedClients.TryGetValue(clientId, out var client)) client.PlayerObject = this;
+            if (manager.Clients.TryGetValue(clientId, out var client)) client.PlayerObject = this;
         }
 
         internal bool SpawnInternal(ulong ownerId, bool sceneObject, bool destroyWithScene)
@@ -60,11 +60,12 @@ namespace Unity.Netcode
 
         public void Despawn(bool destroy = true)
         {
-            if (!spawned || !manager.IsServer)
+            if (!spawned)
             {
-                Debug.LogWarning($"[Netcode] {name}: not spawned, or not the server: cannot despawn.");
+                Debug.LogWarning($"[Netcode] {name}: not spawned: cannot despawn.");
                 return;
             }
+            if (!manager.IsServer) throw new NotServerException("Only server can despawn objects");
             DespawnInternal(destroy);
         }
 
@@ -72,7 +73,7 @@ namespace Unity.Netcode
         {
             spawned = false;
             manager.SpawnManager.SpawnedObjects.Remove(id);
-            foreach (var c in manager.ConnectedClientsList)
+            foreach (var c in manager.Clients.Values)
                 if (ReferenceEquals(c.PlayerObject, this)) c.PlayerObject = null;
             foreach (var b in behaviours) b.OnNetworkDespawn();
             if (destroy) Destroy(gameObject);

@@ -53,7 +53,7 @@ namespace Unity.Netcode
             Cancel();
             if (!manager.IsListening) return;
             manager.SpawnSceneObjects();
-            var completed = new List<ulong>(manager.ConnectedClients.Keys);
+            var completed = new List<ulong>(manager.Clients.Keys);
             Stubs.Host.NextFrame(() => OnLoadEventCompleted?.Invoke(scene.name, mode, completed, new List<ulong>()));
         }
 

@@ -86,16 +86,20 @@ public class AchievementTests : GameTest
     [Fact]
     public void A1_NewSceneCopyClearsPerLevelProgressOnly()
     {
-        Achievement perLevel = Ach("Level", 1, perLevel: true), kept = Ach("Kept", 1);
-        Manager(perLevel, kept);
+        Achievement perLevel = Ach("Level", 1, inverted: true, perLevel: true), kept = Ach("Kept", 1);
+        var manager = Manager(perLevel, kept);
         perLevel.objective.currentAmount = 1;
         perLevel.isValidated = true;
         kept.objective.currentAmount = 1;
 
         SceneManager.LoadScene(KartScenes.Menu);
 
-        Assert.Equal((0, false), (perLevel.objective.currentAmount, perLevel.isValidated));
+        // The progress goes, the validation earned in an earlier level stays, even after a level that misses it.
+        Assert.Equal((0, true), (perLevel.objective.currentAmount, perLevel.isValidated));
         Assert.Equal(1, kept.objective.currentAmount);
+        perLevel.objective.currentAmount = 2;
+        manager.EndOfLevelReset();
+        Assert.Equal((0, true), (perLevel.objective.currentAmount, perLevel.isValidated));
     }
 
     [Fact]
