@@ -106,7 +106,6 @@ public class LoaddingScreenManager : NetworkBehaviour
         if (count > 1)
         {
             multi.SetActive(true);
-            IReadOnlyList<NetworkClient> activeClients = NetworkManager.Singleton.ConnectedClientsList;
             // Copies the first count entries, so active cars are expected at the front of Cars.
             // ActivePlayer needs at least count slots.
             for (int i = 0; i < count; i++)

@@ -143,8 +143,8 @@ public class RaceTests : GameTest
         spawner.pointsDeSpawn[1].position = new Vector3(5, 0, 0);
     }
 
-    // A race as the lobby starts it, with client 1; cars by owner.
-    CarData[] StartRace(ulong localClient = 0)
+    // A race as the lobby starts it, with client 1; cars by owner. With clientProcess, the countdown ends on the local client's own process, not the server.
+    CarData[] StartRace(ulong localClient = 0, bool clientProcess = false)
     {
         Action extra = mapExtra;
         mapExtra = () => { RaceEndInMap(); extra?.Invoke(); };
@@ -160,6 +160,8 @@ public class RaceTests : GameTest
         NetworkManager.Singleton.SceneManager.LoadScene(KartScenes.Map, LoadSceneMode.Single);
         for (int frame = 0; frame < 120 && !Program.CountdownStarted(); frame++)
             Host.Step();
+        if (clientProcess)
+            Host.SetLocalClient(localClient, server: false);
         Program.PlayCountdown();
         return Object.FindObjectsByType<CarData>(FindObjectsSortMode.None).OrderBy(c => c.NetworkObject.OwnerClientId).ToArray();
     }
@@ -258,6 +260,13 @@ public class RaceTests : GameTest
         Assert.Equal((1, 0, 1), (mine.m_placement, other.m_placement, Rank(other)));
         Assert.NotNull(Find("Placement/Second"));
         Assert.Contains("RacePositionChange", Host.AnimatorTriggers(Find("Placement").GetComponent<Animator>()));
+
+        // Once the owned car is gone, the other still progresses and a placement HUD made then waits for an owned car.
+        Object.Destroy(mine.gameObject);
+        Object.Instantiate(Find("Placement").gameObject);
+        float progress = other.m_mapAdvencementPercentage;
+        Assert.DoesNotContain("Exception", Logged(() => MoveBy(other, 2f, 10)));
+        Assert.True(other.m_mapAdvencementPercentage > progress);
     }
 
     [Fact]
@@ -309,6 +318,29 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void R6_OnTheSecondClientsOwnProcessTheCarsStartTheLineHidesItsBannerAndCarsCanGo()
+    {
+        CarData[] cars = StartRace(localClient: 1, clientProcess: true);
+        Assert.All(cars, c => Assert.True(c.GetComponent<CarController>().enabled && !c.GetComponent<Rigidbody>().isKinematic));
+        Assert.True(GameData.Instance.allPlayersIsConnected);
+
+        // A finish line that starts there hides its banner and scores both cars.
+        Find("FinishLine").Find("Banner").gameObject.SetActive(true);
+        int scores = GameData.Instance.playersData.Count;
+        GameObject line = Object.Instantiate(Find("FinishLine").gameObject);
+        string log = Logged(() =>
+        {
+            Host.Run(0.1f);
+            Object.Destroy(cars[0].gameObject); // the host's car goes on this process, as at a scene unload
+            Host.Run(0.1f);
+        });
+        Assert.False(line.transform.Find("Banner").gameObject.activeSelf);
+        Assert.Equal(scores + 2, GameData.Instance.playersData.Count);
+        Assert.DoesNotContain("Exception", log);
+        Assert.DoesNotContain("despawn", log);
+    }
+
+    [Fact]
     public void R7_MinimapAndMarkersFollowCars()
     {
         CarData[] cars = StartRace();
@@ -332,6 +364,13 @@ public class RaceTests : GameTest
         Assert.True(icon.gameObject.activeSelf); // behind: on the bottom edge, smaller with distance
         Assert.Equal(-170f, icon.anchoredPosition.y, 2);
         Assert.Equal(0.918f, icon.localScale.x, 3); // 40.31 m of 100: 1.2 - 0.7 * 0.4031
+
+        // A car that joins later moves no other car's icon, and the icon of a car that leaves goes.
+        Assert.True(Host.ConnectClient(2));
+        Object.Instantiate(KartScenes.CarPrefab, new Vector3(-5, 0, 0), Quaternion.identity).GetComponent<NetworkObject>().SpawnAsPlayerObject(2);
+        Host.DisconnectClient(1);
+        Assert.DoesNotContain("Exception", Logged(() => Host.Run(0.1f)));
+        Assert.False(content.GetChild(2).gameObject.activeSelf);
     }
 
     void OutMapAt(float z) => mapExtra = () =>
@@ -421,6 +460,20 @@ public class RaceTests : GameTest
         Host.Run(0.3f);
         Host.SetAction("Move", Vector2.zero);
         Assert.Equal((1f, true), (Time.timeScale, car.timer > time));
+
+        // Resumed from the menu's button, the next press pauses again.
+        Press("Pause");
+        menu.Resume();
+        Assert.Equal(1f, Time.timeScale);
+        Press("Pause");
+        Assert.Equal(0f, Time.timeScale);
+        menu.Resume();
+        // On a client's own process (not the server) the menu opens without freezing time.
+        Host.SetLocalClient(1, server: false);
+        menu.Pause();
+        Assert.Equal(1f, Time.timeScale);
+        menu.Resume();
+        Host.SetLocalClient(0);
 
         menu.ReloadTheScene();
         Host.Run(0.5f);
