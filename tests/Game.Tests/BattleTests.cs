@@ -258,6 +258,24 @@ public class BattleTests : GameTest
     }
 
     [Fact]
+    public void B3_AimAssistSkipsACarThatLeftAndTargetsOneThatStartsLater()
+    {
+        StartBattle();
+        cars[1].transform.position = new Vector3(3, 0.3f, 8);
+        Host.DisconnectClient(1);
+        Assert.True(Host.ConnectClient(2));
+        GameObject late = Object.Instantiate(KartScenes.CarPrefab, new Vector3(-3, 0.3f, 8), Quaternion.identity);
+        late.GetComponent<NetworkObject>().SpawnAsPlayerObject(2);
+        late.GetComponent<CarAttack>().enabled = true;
+
+        Host.SetAction("Move", new Vector2(0, 1));
+        Host.Run(1f);
+
+        float yaw = cars[0].transform.eulerAngles.y;
+        Assert.InRange(yaw, 315f, 359f); // turned left, toward the later car
+    }
+
+    [Fact]
     public void B3_AFallWithNoLastAttackerCreditsNoKill()
     {
         StartBattle();
@@ -292,6 +310,29 @@ public class BattleTests : GameTest
         Assert.True(GameData.Instance.endMenu.activeSelf);
         Assert.False(GameData.Instance.ui.activeSelf);
         Assert.All(cars, c => Assert.False(c.GetComponent<CarController>().enabled));
+    }
+
+    [Fact]
+    public void B4_OnTheFriendsOwnProcessTheScoreboardCountsKillsAndItsEndScreenCloses()
+    {
+        StartBattle();
+        Host.SetLocalClient(1, server: false);
+
+        // The battle prefab reaching this client builds its rows there.
+        GameObject copy = Object.Instantiate(MakeBattlePrefab());
+        Host.Step();
+        Assert.Equal(2, copy.GetComponentsInChildren<imageactualiser>().Length);
+        Object.Destroy(copy);
+        Host.Step();
+
+        for (int kill = 0; kill < 5; kill++)
+            cars[1].AddKillClientRpc(1);
+        Assert.Equal("5", Rows()[1].kill.text);
+        Assert.Contains("event:/Kill", RuntimeManager.Played);
+        EndOfBattle end = Object.FindAnyObjectByType<EndOfBattle>();
+        end.LoadTitleScene(KartScenes.Menu);
+        Host.Step();
+        Assert.True(end == null);
     }
 
     [Fact]

@@ -82,6 +82,42 @@ public class SessionFlowTests : GameTest
     }
 
     [Fact]
+    public void S3_AnIntroWithoutNetworkObjectGivesWayToACarPerClientEvenWithoutALobbyManager()
+    {
+        GameObject intro = Host.MakePrefab("Intro");
+        SceneManager.sceneLoaded += (scene, _) => { if (scene.name == KartScenes.Map) Object.FindAnyObjectByType<CharacterSpawner>().cinematiqueStart = intro; };
+        // A menu without a LobbyManager: none is ever the instance.
+        SceneManager.LoadScene(KartScenes.Menu);
+        Object.FindAnyObjectByType<LobbyManager>().gameObject.SetActive(false);
+        typeof(LobbyManager).GetProperty("Instance").SetValue(null, null);
+        Host.Step();
+        Program.Click("TimeTrial");
+        Program.Click(KartScenes.Map);
+        Program.Click("Start");
+
+        Host.Run(1f);
+        Assert.NotNull(GameObject.Find("Intro(Clone)"));
+        Assert.Null(Object.FindAnyObjectByType<CarData>());
+        Assert.True(Host.ConnectClient(1));
+        Host.Run(4.5f);
+        Assert.Null(GameObject.Find("Intro(Clone)"));
+        Assert.Equal(new ulong[] { 0, 1 }, Object.FindObjectsByType<CarData>(FindObjectsSortMode.None).Select(c => c.NetworkObject.OwnerClientId).OrderBy(id => id));
+    }
+
+    [Fact]
+    public void S4_WithoutASessionStartWithoutNetworkStartsTheCountdown()
+    {
+        SceneManager.LoadScene(KartScenes.Menu); // its NetworkManager is not started
+        Host.Step();
+        SceneManager.sceneLoaded += (scene, _) => new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork));
+        SceneManager.LoadScene(KartScenes.Map);
+        Host.Step();
+
+        Assert.True(Program.CountdownStarted());
+        Assert.False(Object.FindAnyObjectByType<LoaddingScreenManager>().LoadingCanvas.enabled);
+    }
+
+    [Fact]
     public void S4_CountdownEndFreesTheCar()
     {
         SceneManager.sceneLoaded += (scene, _) => new GameObject("StartWithoutNetwork", typeof(StartWithoutNetwork));
