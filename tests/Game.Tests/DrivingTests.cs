@@ -96,6 +96,23 @@ public class DrivingTests : GameTest
         Assert.InRange(Yaw, -1f, 1f);
     }
 
+    [Fact]
+    public void D1_WithoutANetworkManagerTheSoloCarIsTheControlledOne()
+    {
+        SceneManager.LoadScene(KartScenes.Menu);
+        Host.Step();
+        GamemodeManager.Instance.SetModeNameClientRpc("TimeTrial");
+        Object.Destroy(Unity.Netcode.NetworkManager.Singleton.gameObject);
+        SceneManager.LoadScene(KartScenes.Map);
+        Host.Step();
+        car = Object.Instantiate(Prefab, new Vector3(0, 0.3f, 0), Quaternion.identity).GetComponent<CarController>();
+        GameData.Instance.ActiveAllPlayerClientRpc(); // the countdown's end
+        Host.Step();
+
+        Assert.True(car.enabled && car.GetComponent<StudioListener>().enabled && car.GetComponent<CameraAsgnier>().enabled);
+        Assert.Same(car, Object.FindAnyObjectByType<DeathCondition>().Get<CarController>("m_car"));
+    }
+
     [Theory]
     [InlineData(0.2f, 0, false)]
     [InlineData(0.8f, 1, false)]
@@ -423,7 +440,7 @@ public class DrivingTests : GameTest
         Assert.Same(cams[1], Live);
         Accelerate(1f);
         Assert.Same(cams[0], Live);
-        Move(0, -1);
+        Move(0.3f, -0.7f); // reversing while steering
         Host.Run(1.5f);
         Assert.Same(cams[2], Live);
         Assert.Same(car.transform, cams[2].Follow);

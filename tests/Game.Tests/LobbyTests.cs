@@ -334,6 +334,12 @@ public class LobbyTests : GameTest
         Host.SetLocalClient(2);
         Menu.UI_SelectSkin(1);
         Assert.Equal(new[] { 0, 2, 0, 0 }, LobbyManager.Instance.playerSkin);
+
+        // With a skin list shorter than Bob's seat, his pick still lands on it.
+        LobbyManager.Instance.playerSkin = new List<int>();
+        Host.SetLocalClient(1);
+        Menu.UI_SelectSkin(1);
+        Assert.Equal(new[] { 0, 1 }, LobbyManager.Instance.playerSkin);
     }
 
     [Fact]

@@ -212,6 +212,14 @@ public class SurvivalTests : GameTest
         Assert.False(damageFeature.isActive);
         Assert.Equal(1f, damageMaterial.GetFloat("_VignetteRadius"));
         Assert.False(GameData.Instance.endMenu.activeSelf);
+
+        // A hit while the gauge still shakes: the new shake is around the rest position, so its last frame (0.15 s at 60 frames/s) is there.
+        car.RemoveHP(1);
+        Host.Step();
+        car.RemoveHP(1);
+        for (int frame = 0; frame < 8; frame++)
+            Host.Step();
+        Assert.InRange(Vector2.Distance(rest, gauge.anchoredPosition), 0f, 0.5f);
     }
 
     [Fact]
