@@ -26,10 +26,10 @@ public class LoadCoinOnMapTerrain : MonoBehaviour
             // Integer Random.Range excludes the max, so a column has 3, 4 or 5 coins.
             int CoinCountInFile = Random.Range(3, 6);
             Vector3 itemPosition = Vector3.zero;
-            // Keeps columns itemBorderOffset away from the terrain edges, measured from the
+            // Keeps whole columns itemBorderOffset away from the terrain edges, measured from the
             // terrain's world position.
             itemPosition.x = Random.Range(mapPos.x + itemBorderOffset, mapPos.x + xSize - itemBorderOffset);
-            itemPosition.z = Random.Range(mapPos.z + itemBorderOffset, mapPos.z + zSize - itemBorderOffset);
+            itemPosition.z = Random.Range(mapPos.z + itemBorderOffset, mapPos.z + zSize - itemBorderOffset - 5 * (CoinCountInFile - 1));
             // SampleHeight is terrain-relative, so the terrain's y is added, plus half itemSize to
             // sit above the ground.
             itemPosition.y = map.GetComponent<Terrain>().SampleHeight(itemPosition) + mapPos.y + itemSize / 2;
@@ -38,9 +38,11 @@ public class LoadCoinOnMapTerrain : MonoBehaviour
 
             for (int j = 0; j < CoinCountInFile; j++)
             {
-                GameObject coinInstance = Instantiate(coinPrefab[Random.Range(0, coinPrefab.Count)], itemPosition + new Vector3(0, 0, posAddToColumn), Quaternion.Euler(0, 0, 0), transform);
+                Vector3 coinPosition = itemPosition + new Vector3(0, 0, posAddToColumn);
+                coinPosition.y = map.GetComponent<Terrain>().SampleHeight(coinPosition) + mapPos.y + itemSize / 2;
+                GameObject coinInstance = Instantiate(coinPrefab[Random.Range(0, coinPrefab.Count)], coinPosition, Quaternion.Euler(0, 0, 0), transform);
                 coin.Add(coinInstance);
-                // Coins line up along +z, 5 units apart. Only the first coin's height is sampled.
+                // Coins line up along +z, 5 units apart, each on the ground under it.
                 posAddToColumn += 5;
             }
         }
