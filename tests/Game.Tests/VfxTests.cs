@@ -207,6 +207,7 @@ public class VfxTests : GameTest
             Assert.Equal(Flower, puff.GetVector4("StartColor"));
             Assert.Equal(Color.red, puff.GetVector4("End Color"));
             Assert.InRange(puff.GetFloat("SmokeAmount"), 0.5f, 1f);
+            Assert.InRange(puff.GetFloat("FollowTime"), 0.5f, 1f); // from the speed
         }
 
         Steer(drift: false);
