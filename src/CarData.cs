@@ -148,10 +148,9 @@ public class CarData : NetworkBehaviour
 
         if (GamemodeManager.Instance.modeName != "Survival")
         {
-            // The chronometer runs until this car has finished, once all players are connected, or
-            // alone: with no session, or on a server with exactly one client (only a server may
-            // read that list).
-            if ((GameData.Instance.allPlayersIsConnected == true || NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1) && !haveFinishedLevel) // chronometer
+            // The chronometer runs until this car has finished, once all players are connected or
+            // when playing alone.
+            if ((GameData.Instance.allPlayersIsConnected == true || GameData.IsPlayingAlone) && !haveFinishedLevel) // chronometer
             {
                 timer += Time.deltaTime;
             }

@@ -23,6 +23,12 @@ public class GameData : NetworkBehaviour
 
     public static GameData Instance;
 
+    /// <summary>
+    /// Alone: no NetworkManager or session, or a server with exactly one client. A client of
+    /// someone else is never alone, and only a server may read the connected-client list.
+    /// </summary>
+    public static bool IsPlayingAlone => NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1;
+
     public int currentPlayerIndex;
 
     void Awake()
@@ -179,11 +185,9 @@ public class GameData : NetworkBehaviour
     public void ActiveAllPlayerClientRpc()
     {
         CarController playerController;
-        // Solo path, taken with no NetworkManager or session, or a server with exactly one
-        // client (a client of someone else is never alone): only the first CarController found
-        // is enabled. Survival starts its timer at the mode's time limit;
-        // other modes start at 0.
-        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        // Solo path, taken when playing alone: only the first CarController found is enabled.
+        // Survival starts its timer at the mode's time limit; other modes start at 0.
+        if (IsPlayingAlone)
         {
             playerController = FindFirstObjectByType<CarController>();
             var timer = FindFirstObjectByType<Timer>();

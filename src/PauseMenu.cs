@@ -10,8 +10,8 @@ using UnityEngine.InputSystem.UI;
 using Unity.Mathematics;
     
 /// <summary>
-/// Pauses the game. Time freezes only with no NetworkManager or session, or on a server with exactly
-/// one connected client, so a multiplayer session keeps running.
+/// Pauses the game. Time freezes only when playing alone (GameData.IsPlayingAlone), so a multiplayer
+/// session keeps running.
 /// </summary>
 public class PauseMenu : NetworkBehaviour
 {
@@ -60,7 +60,7 @@ public class PauseMenu : NetworkBehaviour
         isPaused = false;
         FindAnyObjectByType<InputSystemUIInputModule>().enabled = false;
         pauseMenuUI.SetTrigger("Exit");
-        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        if (GameData.IsPlayingAlone)
         {
             Time.timeScale = 1;
         }
@@ -94,7 +94,7 @@ public class PauseMenu : NetworkBehaviour
             }
         }
 
-        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1)
+        if (GameData.IsPlayingAlone)
         {
             Time.timeScale = 0f;
         }

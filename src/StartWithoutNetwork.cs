@@ -5,7 +5,7 @@ public class StartWithoutNetwork : MonoBehaviour
 {
     void Start()
     {
-        if (NetworkManager.Singleton == null || !NetworkManager.Singleton.IsListening || NetworkManager.Singleton.IsServer && NetworkManager.Singleton.ConnectedClientsList.Count == 1) // si on a lancé qu'avec un seul joueur la partie sur le réseau ou pas du tout
+        if (GameData.IsPlayingAlone) // si on a lancé qu'avec un seul joueur la partie sur le réseau ou pas du tout
         {
             FindFirstObjectByType<Speedometer>().GetComponent<Animator>().SetTrigger("CountdownStart");
             FindFirstObjectByType<LoaddingScreenManager>().DisableLoadingScreen();
