@@ -48,7 +48,6 @@ public class PauseMenu : NetworkBehaviour
             }
             else
             {
-                FindAnyObjectByType<InputSystemUIInputModule>().enabled = false;
                 Resume();
             }   
         }
