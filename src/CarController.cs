@@ -2,7 +2,6 @@ using Unity.Netcode;
 using Unity.Netcode.Components;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Experimental.GlobalIllumination;
 using FMODUnity;
 
 /// <summary>
@@ -89,7 +88,7 @@ public class CarController : NetworkBehaviour
     private InputAction move, brake, look;
     private float moveInput, directionInput, lookInputVal;
     private float driftReleaseTime = 0f, currentDriftDirection = 0f;
-    private float maxSpeedtemp;
+    private float baseMaxSpeed;
     public float speedTimeReset = 0f;
     private float gripValue = 1f;
     private bool grounded = false; // Indique si la voiture est au sol
@@ -141,7 +140,7 @@ public class CarController : NetworkBehaviour
         if (multiPlayerMode && !IsOwner) return;
 
         baseAcceleration = acceleration;
-        maxSpeedtemp = maxSpeed;
+        baseMaxSpeed = maxSpeed;
 
         // Initialisation des entrées
         move = InputSystem.actions.FindAction("Move");
@@ -151,7 +150,7 @@ public class CarController : NetworkBehaviour
         // Without a NetworkManager nothing owns the car, and the solo car is the controlling one.
         if (!multiPlayerMode || IsOwner)
         {
-            gameObject.GetComponent<FMODUnity.StudioListener>().enabled = true;
+            gameObject.GetComponent<StudioListener>().enabled = true;
             gameObject.GetComponent<CameraAsgnier>().enabled = true;
             FindFirstObjectByType<BoosterUI>(FindObjectsInactive.Include).SendCarControllerToUI(this);
             FindFirstObjectByType<NitroVFX>(FindObjectsInactive.Include).SendCarControllerToNitroVFX(this);
@@ -414,8 +413,8 @@ public class CarController : NetworkBehaviour
         }
         // Once a drift direction is locked, holding brake keeps the drift alive with no steering
         // input.
-        bool driftActive = (isBraking.Value && currentDriftDirection != 0) ? true : false;
-        if (directionInput != 0 | driftActive)
+        bool driftActive = isBraking.Value && currentDriftDirection != 0;
+        if (directionInput != 0 || driftActive)
         {
             if (rb.linearVelocity.magnitude > 1)  // Si la voiture bouge
             {
@@ -648,15 +647,15 @@ public class CarController : NetworkBehaviour
             // Rotation lente
             rotationForce *= 0.98f;
 
-            bool movingBarr = Mathf.Abs(lookInputVal) > 0.5f;
-            if (!movingBarr)
+            bool spinning = Mathf.Abs(lookInputVal) > 0.5f;
+            if (!spinning)
                 rotationForce.x += move.x * Time.fixedDeltaTime * airAccelerationRotation;
             if (rotationForce.magnitude > airRotationSpeed)
             {
                 rotationForce = rotationForce.normalized * airRotationSpeed;
             }
 
-            if (movingBarr)
+            if (spinning)
             {
                 transform.rotation *= Quaternion.Euler(0, lookInputVal * airSpinSpeed * Time.fixedDeltaTime, 0);
             }
@@ -709,7 +708,7 @@ public class CarController : NetworkBehaviour
 
     /// <summary>
     /// speedTimeReset above zero raises the cap and decays at 1 per second, so 5 gives 2x
-    /// maxSpeedtemp and 2.625 gives 1.525x. Below zero it lowers the cap to (1 + value) times the
+    /// baseMaxSpeed and 2.625 gives 1.525x. Below zero it lowers the cap to (1 + value) times the
     /// base and recovers at 1/3 per second, so -0.5 halves the cap. Inside FixedUpdate,
     /// Time.deltaTime equals the fixed step.
     /// </summary>
@@ -733,15 +732,15 @@ public class CarController : NetworkBehaviour
         }
         if (speedTimeReset > 0)
         {
-            maxSpeed = maxSpeedtemp * (speedTimeReset / 5 + 1);
+            maxSpeed = baseMaxSpeed * (speedTimeReset / 5 + 1);
         }
         else if (speedTimeReset < 0)
         {
-            maxSpeed = maxSpeedtemp * (1 + speedTimeReset);
+            maxSpeed = baseMaxSpeed * (1 + speedTimeReset);
         }
         else
         {
-            maxSpeed = maxSpeedtemp;
+            maxSpeed = baseMaxSpeed;
         }
 
     }
@@ -788,7 +787,7 @@ public class CarController : NetworkBehaviour
     {
         baseAcceleration = newAcceleration;
         acceleration = newAcceleration;
-        maxSpeedtemp = newMaxSpeed;
+        baseMaxSpeed = newMaxSpeed;
         maxSpeed = newMaxSpeed;
     }
 
@@ -799,7 +798,7 @@ public class CarController : NetworkBehaviour
     {
         baseAcceleration += accelerationIncrement;
         acceleration += accelerationIncrement;
-        maxSpeedtemp += speedIncrement;
+        baseMaxSpeed += speedIncrement;
         maxSpeed += speedIncrement;
     }
 

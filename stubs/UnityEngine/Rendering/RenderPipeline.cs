@@ -1,4 +1,4 @@
-// Stand-in for the render pipeline packages (UnityEngine.Rendering, URP, GlobalIllumination): Volume weight, renderer feature on/off.
+// Stand-in for the render pipeline packages (UnityEngine.Rendering, URP): Volume weight, renderer feature on/off.
 namespace UnityEngine.Rendering
 {
     public class Volume : MonoBehaviour
@@ -17,5 +17,3 @@ namespace UnityEngine.Rendering.Universal
     }
 }
 
-// CarController imports this namespace and uses none of its types; a namespace needs a type to exist.
-namespace UnityEngine.Experimental.GlobalIllumination { public enum LightMode { } }
