@@ -71,9 +71,9 @@ public class EndOfBattle : MonoBehaviour
             kills[i] = kills[index];
             kills[index] = temp;
 
-            imageactualiser tempCardata = playerInfo[i];
+            imageactualiser tempPlayerInfo = playerInfo[i];
             playerInfo[i] = playerInfo[index];
-            playerInfo[index] = tempCardata;
+            playerInfo[index] = tempPlayerInfo;
         }
     }
 
