@@ -96,7 +96,7 @@ public class EndOfBattle : MonoBehaviour
         string currentSceneName = SceneManager.GetActiveScene().name;
         // Netcode's scene manager loads the scene for the connected clients too, so reloading the
         // active scene restarts the mode for everyone.
-        Unity.Netcode.NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
+        NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
     }
 
     //Load the name Scene

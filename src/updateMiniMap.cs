@@ -71,13 +71,13 @@ public class updateMiniMap : MonoBehaviour
                 // World Z maps to minimap X and negated world X maps to minimap Y, each offset and
                 // then scaled. With offsets 0 and scale 0.5, a car at x = 10, z = 20 appears at
                 // (10, -5).
-                miniMapPlayer.transform.localPosition = new UnityEngine.Vector3(
+                miniMapPlayer.transform.localPosition = new Vector3(
                         (carData.transform.position.z + miniMapOffsetX) * miniMapScale,
                         (-carData.transform.position.x + miniMapOffsetY) * miniMapScale,
                         miniMapPlayer.transform.position.z);
             }
             else if(remoteIcons.TryGetValue(carData, out Transform icon)){
-                icon.localPosition = new UnityEngine.Vector3(
+                icon.localPosition = new Vector3(
                         (carData.transform.position.z + miniMapOffsetX) * miniMapScale,
                         (-carData.transform.position.x + miniMapOffsetY) * miniMapScale,
                         miniMapPlayer.transform.position.z);
