@@ -39,15 +39,15 @@ public class updateMiniMap : MonoBehaviour
         {
            if(!carData.IsOwner){
                 // Remote icons are added as children of the map image, one per car present now.
-                var lobbyPlayer = Instantiate(miniMapPlayer, transform.GetChild(0).GetChild(0));
-                remoteIcons[carData] = lobbyPlayer.transform;
-                this.GetComponent<LobbyPlayerItem>().SetPlayerIconOnImage(carData.ownerFriend,lobbyPlayer.transform.GetChild(0).GetComponent<RawImage>());
+                var remoteIcon = Instantiate(miniMapPlayer, transform.GetChild(0).GetChild(0));
+                remoteIcons[carData] = remoteIcon.transform;
+                this.GetComponent<LobbyPlayerItem>().SetPlayerIconOnImage(carData.ownerFriend,remoteIcon.transform.GetChild(0).GetComponent<RawImage>());
 
-                lobbyPlayer.transform.Rotate(new Vector3(0,0,90));
+                remoteIcon.transform.Rotate(new Vector3(0,0,90));
 
                 // The +90 and -90 cancel out, so on SandyMap the icon keeps its original rotation.
                 if(mapName.Equals("SandyMap")){
-                    lobbyPlayer.transform.Rotate(new Vector3(0,0,-90));
+                    remoteIcon.transform.Rotate(new Vector3(0,0,-90));
                 }
            }
            else{
@@ -67,7 +67,7 @@ public class updateMiniMap : MonoBehaviour
         foreach (CarData carData in Enumerable.ToList(FindObjectsByType<CarData>(FindObjectsSortMode.None)))
         {
             if(carData.IsOwner){
-                float3 carRotationgEuler = carData.transform.rotation.eulerAngles;
+                float3 carRotationEuler = carData.transform.rotation.eulerAngles;
                 // World Z maps to minimap X and negated world X maps to minimap Y, each offset and
                 // then scaled. With offsets 0 and scale 0.5, a car at x = 10, z = 20 appears at
                 // (10, -5).
