@@ -9,7 +9,7 @@ using UnityEngine.UI;
 public class MouseKeyboardUIFix : MonoBehaviour
 {
     private Vector3 lastMousePosition;
-    private Button last;
+    private Button lastSelectedButton;
 
     private void Start()
     {
@@ -27,7 +27,7 @@ public class MouseKeyboardUIFix : MonoBehaviour
             {
                 // Remember the selected button so keyboard input can restore it, then clear the
                 // selection while the mouse is in use.
-                last = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
+                lastSelectedButton = EventSystem.current.currentSelectedGameObject.GetComponent<Button>();
                 EventSystem.current.SetSelectedGameObject(null);
             }
 
@@ -37,13 +37,13 @@ public class MouseKeyboardUIFix : MonoBehaviour
         float dirX = Input.GetAxisRaw("Horizontal");
         float dirY = Input.GetAxisRaw("Vertical");
 
-        bool arrowKeyPressed = false;
+        bool joystickButtonPressed = false;
         // Any held key in the KeyCode range 330 to 349 inclusive counts as non-mouse input.
         for (int key = 330; key <= 349; key++)
         {
             if (Input.GetKey((KeyCode)key))
             {
-                arrowKeyPressed = true;
+                joystickButtonPressed = true;
                 break;
             }
         }
@@ -52,7 +52,7 @@ public class MouseKeyboardUIFix : MonoBehaviour
 
         // The 0.5 threshold ignores small axis drift. Mouse clicks also set anyKeyDown, so a click
         // in the same frame keeps mouse mode.
-        if (((Mathf.Abs(dirX) > 0.5f || Mathf.Abs(dirY) > 0.5f || (Input.anyKeyDown && mouseClick == false )) || arrowKeyPressed) && mouseClick == false)
+        if (((Mathf.Abs(dirX) > 0.5f || Mathf.Abs(dirY) > 0.5f || (Input.anyKeyDown && mouseClick == false )) || joystickButtonPressed) && mouseClick == false)
         {
             Cursor.visible = false;
             Cursor.lockState = CursorLockMode.Locked;
@@ -64,9 +64,9 @@ public class MouseKeyboardUIFix : MonoBehaviour
                 if (EventSystem.current.currentSelectedGameObject == null ||
                     EventSystem.current.currentSelectedGameObject.activeInHierarchy == false)
                 {
-                    if (last != null)
+                    if (lastSelectedButton != null)
                     {
-                        last.Select();
+                        lastSelectedButton.Select();
                     }
                 }
             }
