@@ -35,9 +35,9 @@ public class PersonalBest : MonoBehaviour
                 int minutes = (int)(timeValue / 60);
                 int seconds = (int)(timeValue % 60);
                 // For example, 83.456 s displays as 01:23.456.
-                int miliseconds = (int)((timeValue * 1000) % 1000);
+                int milliseconds = (int)((timeValue * 1000) % 1000);
 
-                PBText.SetText(minutes.ToString("00") + ":" + seconds.ToString("00") + "." + miliseconds.ToString("000"));
+                PBText.SetText(minutes.ToString("00") + ":" + seconds.ToString("00") + "." + milliseconds.ToString("000"));
             }
             else
             {
