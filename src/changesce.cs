@@ -9,10 +9,10 @@ public class changesce : MonoBehaviour
     {
         videoPlayer = GetComponent<VideoPlayer>();
         // loopPointReached fires when the video reaches its end, and then build index 1 is loaded.
-        videoPlayer.loopPointReached += Loadscenen;
+        videoPlayer.loopPointReached += LoadScene;
     }
 
-    void Loadscenen(VideoPlayer vp)
+    void LoadScene(VideoPlayer vp)
     {
         SceneManager.LoadScene(1);
     }
