@@ -21,9 +21,9 @@ public class MainMenuScriptUtility : MonoBehaviour
     /// <summary>
     /// Overload by build index, for UI events wired with an int.
     /// </summary>
-    public void LoadScene(int sceneName)
+    public void LoadScene(int sceneBuildIndex)
     {
-        SceneManager.LoadScene(sceneName);
+        SceneManager.LoadScene(sceneBuildIndex);
     }
 
     public void QuitApplication()
