@@ -53,7 +53,6 @@ public class EndOfLevelScreen : NetworkBehaviour
         gameObject.SetActive(true);
 
         transform.Find("Wait").Find("Buttons").Find("Continue").GetComponent<Button>().Select();
-        int currentPlayerIndex = GameData.Instance.currentPlayerIndex;
         // playersData is cleared at the end, so a repeated call skips the whole block.
         if (GameData.Instance.playersData != null && GameData.Instance.playersData.Count > 0)
         {

@@ -47,7 +47,6 @@ public class FinishLevel : NetworkBehaviour
         // list, which only the server may read.
         if (NetworkManager.Singleton != null)
         {
-            int i = 0;
             foreach (CarData car in FindObjectsByType<CarData>(FindObjectsSortMode.None))
             {
                 GameObject player = car.gameObject;
@@ -56,7 +55,6 @@ public class FinishLevel : NetworkBehaviour
                 newPlayerScore.clientId = car.NetworkObject.OwnerClientId;
                 
                 GameData.Instance.playersData.Add(newPlayerScore);
-                i++;
                 banner.SetActive(false);
             }
         }
