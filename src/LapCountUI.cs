@@ -26,9 +26,8 @@ public class LapCountUI : MonoBehaviour
         {
             // Retried every frame until this client's car exists.
             var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
-            foreach (var data in carDataList)
+            foreach (CarData car in carDataList)
             {
-                CarData car = data;
                 if (car.IsOwner)
                 {
                     m_carData = car;
