@@ -1,5 +1,4 @@
 using TMPro;
-using System.Linq;
 using UnityEngine;
 using Unity.Netcode;
 
@@ -25,7 +24,7 @@ public class LapCountUI : MonoBehaviour
         if (m_carData == null)
         {
             // Retried every frame until this client's car exists.
-            var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
+            var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None);
             foreach (CarData car in carDataList)
             {
                 if (car.IsOwner)

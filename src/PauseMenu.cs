@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Unity.Netcode;
 using Unity.Netcode.Components;
@@ -107,7 +106,7 @@ public class PauseMenu : NetworkBehaviour
         {
             // Every networked object except those with a GamemodeManager is despawned before the
             // reload.
-            var allObjects = FindObjectsByType<NetworkObject>(FindObjectsSortMode.None).ToList();
+            var allObjects = FindObjectsByType<NetworkObject>(FindObjectsSortMode.None);
             foreach (var obj in allObjects)
             {
                 var manager = obj.GetComponent<GamemodeManager>();

@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 /// <summary>
 /// Shows the wrong-way warning after map advancement keeps falling for reverseDuration seconds.
@@ -16,7 +15,7 @@ public class WrongWayAnimator : MonoBehaviour
         // previousPercentage is seeded here so the first Update compares against a real value. The
         // last owned CarData found wins.
         CarData[] all = FindObjectsByType<CarData>(FindObjectsSortMode.None);
-        foreach (CarData c in all.ToList())
+        foreach (CarData c in all)
         {
             if (c.IsOwner)
             {
