@@ -31,7 +31,7 @@ public class SetMenuAchievements : MonoBehaviour
 
         transform.Find("Completion").Find("TropheeImage").Find("CompletionText").GetComponent<TMP_Text>().text = AchievementManager.Instance.GetAchievementValidatedCount().ToString();
         transform.Find("Completion").Find("TropheeImage").Find("TotalText").GetComponent<TMP_Text>().text = "/" + AchievementManager.Instance.GetAchievementCount().ToString();
-        transform.Find("Completion").Find("CompletionBar").GetComponent<Image>().fillAmount = ((float)AchievementManager.Instance.GetAchievementValidatedCount()) / ((float)AchievementManager.Instance.GetAchievementCount());
+        transform.Find("Completion").Find("CompletionBar").GetComponent<Image>().fillAmount = (float)AchievementManager.Instance.GetAchievementValidatedCount() / AchievementManager.Instance.GetAchievementCount();
 
         Transform _achievementList = transform.Find("Achievements").Find("Viewport").Find("Content");
 
