@@ -160,12 +160,12 @@ public class AchievementManager : MonoBehaviour
     }
 
     // Update the objectif based on an objective ID (ex : "Collect" to increment an achievement where the player need to collect 5 X)
-    public void IncrementAchievementObjective(string objetiveID)
+    public void IncrementAchievementObjective(string objectiveID)
     {
         // Every achievement sharing the ID advances; an unknown ID changes nothing.
         foreach(Achievement achievement in achievements)
         {
-            if(achievement.objective.objectiveID == objetiveID)
+            if(achievement.objective.objectiveID == objectiveID)
             {
                 achievement.objective.IncrementCurrentAmount();
             }
@@ -173,13 +173,13 @@ public class AchievementManager : MonoBehaviour
     }
 
     // To update an objective manually (update the progress and not just saying that +1 progress)
-    public void IncrementAchievementObjectiveManually(string objetiveID, int newCurrentValue)
+    public void IncrementAchievementObjectiveManually(string objectiveID, int newCurrentValue)
     {
         // Sets the amount as given, with no cap and no change to isValidated; every matching
         // achievement gets the same value.
         foreach (Achievement achievement in achievements)
         {
-            if (achievement.objective.objectiveID == objetiveID)
+            if (achievement.objective.objectiveID == objectiveID)
             {
                 achievement.objective.currentAmount = newCurrentValue;
             }
