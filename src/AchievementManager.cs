@@ -358,7 +358,7 @@ public class AchievementManager : MonoBehaviour
             newAchievement.transform.localPosition = new Vector3(xPos, yPos, 0);
 
             moveHorizontal = !moveHorizontal;
-            if (moveHorizontal == false)
+            if (!moveHorizontal)
             {
                 xPos = firstX + xOffset;
             }
@@ -385,7 +385,7 @@ public class AchievementManager : MonoBehaviour
         int count = 0;
         foreach (Achievement achievement in achievements)
         {
-            if (achievement.isValidated == true)
+            if (achievement.isValidated)
             {
                 count++;
             }
