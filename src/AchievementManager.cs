@@ -406,18 +406,18 @@ public class AchievementManager : MonoBehaviour
         foreach (Achievement achievement in AchievementManager.Instance.GetCompletedAchievements())
         {
             // Set the name and its description
-            GameObject _prefab = Instantiate(achievementPrefab, pos, false);
-            _prefab.transform.Find("Title").GetComponent<TMP_Text>().text = achievement.achievementName;
-            _prefab.transform.Find("Description").GetComponent<TMP_Text>().text = achievement.description;
+            GameObject card = Instantiate(achievementPrefab, pos, false);
+            card.transform.Find("Title").GetComponent<TMP_Text>().text = achievement.achievementName;
+            card.transform.Find("Description").GetComponent<TMP_Text>().text = achievement.description;
 
             //Met en postion local de l'écran
-            _prefab.transform.localPosition += spawnPos;
-            _prefab.transform.GetComponent<Button>().enabled = false; //Je disable le bouton pour faire une animation de validation
+            card.transform.localPosition += spawnPos;
+            card.transform.GetComponent<Button>().enabled = false; //Je disable le bouton pour faire une animation de validation
 
             //If there is a completed in justthe end menu we activate it
-            if (_prefab.transform.Find("Completed") != null)
+            if (card.transform.Find("Completed") != null)
             {
-                _prefab.transform.Find("Completed").gameObject.SetActive(true);
+                card.transform.Find("Completed").gameObject.SetActive(true);
             }
 
             //On fait un effet de déplacement
@@ -426,7 +426,7 @@ public class AchievementManager : MonoBehaviour
             // (100, -100) from pos.
             spawnPos.y -= 50;
             //Pour empecher le popup d'apparaitre
-            _prefab.GetComponent<OnHoverAchievement>().isOnEndMenu = false;
+            card.GetComponent<OnHoverAchievement>().isOnEndMenu = false;
 
             //Need to show the reward menu if the achievement is with a locked skin
             if (achievement.doLockSkin)
@@ -437,7 +437,7 @@ public class AchievementManager : MonoBehaviour
                 skinIndex = achievement.skinLockedByMeIndex;
             }
 
-            achievementsPreview.Add(_prefab);
+            achievementsPreview.Add(card);
         }
 
         // Cards are chained in order: left and up go back, right and down go forward.
