@@ -109,8 +109,8 @@ public class FX_Manager : MonoBehaviour, ISerializationCallbackReceiver
             // A preWarmCount of 5 adds five inactive instances to that key's pool.
             for (int i = 0; i < entry.preWarmCount; i++)
             {
-                FX_Instance FX_Entry = CreateNewInstance(entry);
-                _pools[entry.key].Enqueue(FX_Entry);
+                FX_Instance newInstance = CreateNewInstance(entry);
+                _pools[entry.key].Enqueue(newInstance);
             }
         }
     }
@@ -151,7 +151,7 @@ public class FX_Manager : MonoBehaviour, ISerializationCallbackReceiver
         }
 
         fx.gameObject.transform.SetPositionAndRotation(_position, _angle);
-        fx.gameObject.gameObject.SetActive(true);
+        fx.gameObject.SetActive(true);
         // Activated before ResetState so the reset applies to a live object at its new pose.
         fx.ResetState();
         return fx;
@@ -224,8 +224,7 @@ public class FX_Manager : MonoBehaviour, ISerializationCallbackReceiver
     public T StartLoopVFX<T>(FX_Key _key, Vector3 _pos, Quaternion _rot) where T : FX_Instance
     {
         FX_Instance instance = PlayFX(_key, _pos, _rot);
-        T typedFx = instance as T;
-        return typedFx;
+        return instance as T;
     }
 
     public void StopFX(FX_Instance _fx)
