@@ -174,8 +174,6 @@ public class TireDrag : MonoBehaviour
             return;
         }
 
-        var renderer = wheel.GetComponent<Renderer>();
-
         float width = 1f;
 
         Gradient grad = new Gradient();
