@@ -44,10 +44,10 @@ public class LoaddingScreenManager : NetworkBehaviour
                 int index = 0;
                 // Order is unspecified (SortMode.None). More CarData objects than Cars slots
                 // throws IndexOutOfRangeException.
-                foreach (CarData temp in FindObjectsByType<CarData>(FindObjectsSortMode.None))
+                foreach (CarData carData in FindObjectsByType<CarData>(FindObjectsSortMode.None))
                 {
-                    Cars[index] = temp.gameObject;
-                    Debug.Log("load car : " + temp.ownerFriend.Name);
+                    Cars[index] = carData.gameObject;
+                    Debug.Log("load car : " + carData.ownerFriend.Name);
                     index++;
                 }
             }
@@ -79,9 +79,9 @@ public class LoaddingScreenManager : NetworkBehaviour
 
     }
 
-    public void Loadlevel(string sceneIndex)
+    public void Loadlevel(string sceneName)
     {
-        StartCoroutine(LoadAsync(sceneIndex));
+        StartCoroutine(LoadAsync(sceneName));
     }
 
     void OnSceneLoaded(string sceneName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
@@ -138,16 +138,16 @@ public class LoaddingScreenManager : NetworkBehaviour
         {
             ActivePlayer[j].SetActive(true);
 
-            transform.GetComponent<LobbyPlayerItem>().SetTextAndAvatarObjects(ActivePlayer[j].GetComponentInChildren<TMPro.TextMeshProUGUI>(), ActivePlayer[j].GetComponent<RawImage>());
+            transform.GetComponent<LobbyPlayerItem>().SetTextAndAvatarObjects(ActivePlayer[j].GetComponentInChildren<TextMeshProUGUI>(), ActivePlayer[j].GetComponent<RawImage>());
             transform.GetComponent<LobbyPlayerItem>().SetPlayerInfo(friend);
 
             j++;
         }
     }
 
-    IEnumerator LoadAsync(string sceneIndex)
+    IEnumerator LoadAsync(string sceneName)
     {
-        AsyncOperation operation = SceneManager.LoadSceneAsync(sceneIndex);
+        AsyncOperation operation = SceneManager.LoadSceneAsync(sceneName);
         while (!(operation.isDone))
         {
             // Unity's async load progress stops at 0.9 until activation. Dividing by 0.9 maps it
