@@ -36,18 +36,18 @@ public class LoadSavedBestTimes : MonoBehaviour
         }
         else if (ModeNameSelected == "Race")
         {
-            foreach(GameObject temp in bestTimesPreview)
+            foreach(GameObject preview in bestTimesPreview)
             {
-                temp.SetActive(false);
+                preview.SetActive(false);
             }
         }
     }
 
     private void SetTimeText()
     {
-        foreach (GameObject temp in bestTimesPreview)
+        foreach (GameObject preview in bestTimesPreview)
         {
-            temp.SetActive(true);
+            preview.SetActive(true);
         }
         int index = 0;
         if (save != null && save.levelBestTimes != null)
@@ -81,9 +81,9 @@ public class LoadSavedBestTimes : MonoBehaviour
 
     private void SetScoreText()
     {
-        foreach (GameObject temp in bestTimesPreview)
+        foreach (GameObject preview in bestTimesPreview)
         {
-            temp.SetActive(true);
+            preview.SetActive(true);
         }
         int index = 0;
 
@@ -95,9 +95,9 @@ public class LoadSavedBestTimes : MonoBehaviour
                 
                 if (save.survivalModeBestScores.Count > index && save.survivalModeBestScores[index] >= 0)
                 {
-                    int formattedBestScore = Mathf.RoundToInt(save.survivalModeBestScores[index]);
+                    int roundedBestScore = Mathf.RoundToInt(save.survivalModeBestScores[index]);
                     // Pads to six digits, e.g. 1234.6 rounds to 1235 and shows "001235".
-                    bestScoreText.text = formattedBestScore.ToString("D6");
+                    bestScoreText.text = roundedBestScore.ToString("D6");
                 }
                 else
                 {
