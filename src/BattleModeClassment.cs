@@ -29,27 +29,27 @@ public class BattleModeClassment : NetworkBehaviour
         // were spawned, so both orders are assumed to match.
         foreach (var member in targetLobby.Value.Members)
         {
-            GameObject delta = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
-            delta.transform.parent = transform;
+            GameObject playerEntry = Instantiate(playerPrefab, Vector3.zero, Quaternion.identity);
+            playerEntry.transform.parent = transform;
 
-            delta.transform.Find("PlayerName").GetComponent<TMP_Text>().text = member.Name;
-            playerInfo.Add(delta.GetComponent<imageactualiser>());
+            playerEntry.transform.Find("PlayerName").GetComponent<TMP_Text>().text = member.Name;
+            playerInfo.Add(playerEntry.GetComponent<imageactualiser>());
             kill.Add(0);
 
             // Awaiting inside the loop fetches avatars one at a time, so each next entry is
             // created only after the previous avatar returns.
-            var wierdSquareAssMothefucker = await member.GetLargeAvatarAsync();
+            var largeAvatar = await member.GetLargeAvatarAsync();
 
-            if (wierdSquareAssMothefucker != null)
+            if (largeAvatar != null)
             {
-                var avatare = (Steamworks.Data.Image)wierdSquareAssMothefucker;
+                var avatar = (Steamworks.Data.Image)largeAvatar;
                 // The Steam avatar bytes are loaded raw as RGBA at the avatar's own width and
                 // height.
-                Texture2D texture = new Texture2D((int)avatare.Width, (int)avatare.Height, TextureFormat.RGBA32, false);
-                texture.LoadRawTextureData(avatare.Data);
+                Texture2D texture = new Texture2D((int)avatar.Width, (int)avatar.Height, TextureFormat.RGBA32, false);
+                texture.LoadRawTextureData(avatar.Data);
                 texture.Apply();
-                delta.GetComponentInChildren<RawImage>().texture = texture;
-                delta.GetComponentInChildren<imageactualiser>().playerPseudo = member.Name;
+                playerEntry.GetComponentInChildren<RawImage>().texture = texture;
+                playerEntry.GetComponentInChildren<imageactualiser>().playerPseudo = member.Name;
             }
         }
     }
