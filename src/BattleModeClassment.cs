@@ -18,7 +18,7 @@ public class BattleModeClassment : NetworkBehaviour
     [SerializeField] private List<int> kill = new List<int>();
 
     [SerializeField] private List<imageactualiser> playerInfo = new List<imageactualiser>();
-    [SerializeField] private FMODUnity.EventReference killSound;
+    [SerializeField] private EventReference killSound;
 
     async void Start()
     {

@@ -10,7 +10,7 @@ using FMODUnity;
 public class DeathCondition : MonoBehaviour
 {
     private CarController m_car;
-    FMODUnity.EventReference FallSound = FMODUnity.RuntimeManager.PathToEventReference("event:/FallSound");
+    EventReference FallSound = RuntimeManager.PathToEventReference("event:/FallSound");
 
     void Start()
     {

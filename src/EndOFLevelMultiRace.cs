@@ -108,7 +108,7 @@ public class EndOFLevelMultiRace : NetworkBehaviour
 
         //restart the gamemod as client and server
         string currentSceneName = SceneManager.GetActiveScene().name;
-        Unity.Netcode.NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
+        NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
     }
 
     //Load the name Scene
