@@ -23,7 +23,7 @@ public class CarData : NetworkBehaviour
     private float invicibilityTime;
     public int id;
     public PlayerHP playerHP;
-    InputAction resteAction;
+    InputAction resetAction;
 
     public Friend ownerFriend;
     public string m_name;
@@ -36,7 +36,7 @@ public class CarData : NetworkBehaviour
         // destroyed car.
         SceneManager.activeSceneChanged += HandleActiveSceneChanged;
         hp = hpMax;
-        resteAction = InputSystem.actions.FindAction("Reset");
+        resetAction = InputSystem.actions.FindAction("Reset");
 
         if (IsOwner)
         {
@@ -94,7 +94,7 @@ public class CarData : NetworkBehaviour
             {
                 triggerFinishLine = FindObjectsByType<TriggerFinishLine>(FindObjectsSortMode.None);
             }
-            if (resteAction.WasPressedThisFrame())
+            if (resetAction.WasPressedThisFrame())
             {
                 // Despawning comes before the reload. ClearMapOfNetworkObjects does nothing when
                 // not running as server.
