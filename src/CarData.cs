@@ -150,7 +150,7 @@ public class CarData : NetworkBehaviour
         {
             // The chronometer runs until this car has finished, once all players are connected or
             // when playing alone.
-            if ((GameData.Instance.allPlayersIsConnected == true || GameData.IsPlayingAlone) && !haveFinishedLevel) // chronometer
+            if ((GameData.Instance.allPlayersIsConnected || GameData.IsPlayingAlone) && !haveFinishedLevel) // chronometer
             {
                 timer += Time.deltaTime;
             }
@@ -241,7 +241,7 @@ public class CarData : NetworkBehaviour
 
     public void RestartMap()
     {
-        string currentSceneName = UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+        string currentSceneName = SceneManager.GetActiveScene().name;
         NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
     }
 
