@@ -158,7 +158,7 @@ public class PlayerHP : MonoBehaviour
 
     }
 
-    void ResetCheck()
+    void ResetShake()
     {
         for (int i = 0; i < shakesTargets.Length; i++)
         {
@@ -174,7 +174,7 @@ public class PlayerHP : MonoBehaviour
         if (shakeRoutine != null) StopCoroutine(shakeRoutine);
         // Snapped back first: StartCoroutine runs the coroutine up to its first yield, which
         // captures the start positions.
-        ResetCheck();
+        ResetShake();
         shakeRoutine = StartCoroutine(ShakeCoroutine(shakeDuration, shakeStrength));
     }
 
