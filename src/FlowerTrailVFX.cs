@@ -141,7 +141,7 @@ public class FlowerTrailVFX : MonoBehaviour
 
         float intensity = Mathf.Lerp(minIntensity, maxIntensity, speed01);
 
-        Vector3 projectionVelocity = CalculateprojectionVelocity(speed01);
+        Vector3 projectionVelocity = CalculateProjectionVelocity(speed01);
 
         UpdateInstances(
             intensity,
@@ -201,7 +201,7 @@ public class FlowerTrailVFX : MonoBehaviour
     /// <summary>
     /// At speed01 0.5 with the defaults, this gives 3.25 along -forward plus 1.6 up.
     /// </summary>
-    private Vector3 CalculateprojectionVelocity(float _speed01)
+    private Vector3 CalculateProjectionVelocity(float _speed01)
     {
         Vector3 backwardProjection =
             -carController.transform.forward *
