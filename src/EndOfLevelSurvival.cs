@@ -117,9 +117,9 @@ public class EndOfLevelSurvival : NetworkBehaviour
     public void Restart()
     {
         //detruire toute les voitures instanciés via le scriptPlayerManager géré par network object Spawn
-        if (Unity.Netcode.NetworkManager.Singleton.IsServer)
+        if (NetworkManager.Singleton.IsServer)
         {
-            foreach (var client in Unity.Netcode.NetworkManager.Singleton.ConnectedClientsList)
+            foreach (var client in NetworkManager.Singleton.ConnectedClientsList)
             {
                 if (client.PlayerObject != null)
                 {
@@ -130,7 +130,7 @@ public class EndOfLevelSurvival : NetworkBehaviour
 
         //restart the gamemod as client and server
         string currentSceneName = SceneManager.GetActiveScene().name;
-        Unity.Netcode.NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
+        NetworkManager.Singleton.SceneManager.LoadScene(currentSceneName, LoadSceneMode.Single);
     }
 
     //Load the name Scene
@@ -142,7 +142,7 @@ public class EndOfLevelSurvival : NetworkBehaviour
             AchievementManager.Instance.ShowReward();
             return;
         }
-        if (Unity.Netcode.NetworkManager.Singleton.IsServer)
+        if (NetworkManager.Singleton.IsServer)
         {
             //Despawn Everythings
             foreach (NetworkObject networkObject in FindObjectsByType<NetworkObject>(FindObjectsSortMode.None))
@@ -154,6 +154,6 @@ public class EndOfLevelSurvival : NetworkBehaviour
             }
         }
 
-        Unity.Netcode.NetworkManager.Singleton.SceneManager.LoadScene(name, LoadSceneMode.Single);
+        NetworkManager.Singleton.SceneManager.LoadScene(name, LoadSceneMode.Single);
     }
 }
