@@ -49,7 +49,6 @@ public class EndOfLevelSurvival : NetworkBehaviour
         gameObject.SetActive(true);
 
         transform.Find("Wait").Find("Buttons").Find("Continue").GetComponent<Button>().Select();
-        int currentPlayerIndex = GameData.Instance.currentPlayerIndex;
         // playersData is cleared at the end, so a repeated call skips the whole block.
         if (GameData.Instance.playersData != null && GameData.Instance.playersData.Count > 0)
         {
@@ -72,7 +71,7 @@ public class EndOfLevelSurvival : NetworkBehaviour
                     transform.Find("Wait").gameObject.SetActive(true);
                     scoreView = transform.Find("Wait").Find("Text_Score").gameObject;
                     int numberScore = Mathf.RoundToInt(score);
-                    scoreView.GetComponent<TMP_Text>().text = numberScore.ToString("D6"); ;
+                    scoreView.GetComponent<TMP_Text>().text = numberScore.ToString("D6");
                 }
             }
             GameData.Instance.Load();
