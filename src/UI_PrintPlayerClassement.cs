@@ -31,9 +31,8 @@ public class UI_PrintPlayerClassement : MonoBehaviour
 
             var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
 
-            foreach (var data in carDataList)
+            foreach (var car in carDataList)
             {
-                CarData car = data;
                 if (car.IsOwner)
                 {
                     m_car = car;

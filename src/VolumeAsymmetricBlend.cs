@@ -36,9 +36,7 @@ public class VolumeAsymmetricBlend : MonoBehaviour
 
             // With maxDistance 50, a distance of 10 gives weight 0.8. At 50 or more the weight is
             // 0.
-            float t = 1f - Mathf.Clamp01(dist / maxDistance);
-            
-            flashVolume.weight = t;
+            flashVolume.weight = 1f - Mathf.Clamp01(dist / maxDistance);
         }
     }
 
