@@ -24,19 +24,19 @@ public class LoadCoinOnMapTerrain : MonoBehaviour
         {
 
             // Integer Random.Range excludes the max, so a column has 3, 4 or 5 coins.
-            int CoinCountInFile = Random.Range(3, 6);
+            int coinCountInColumn = Random.Range(3, 6);
             Vector3 itemPosition = Vector3.zero;
             // Keeps whole columns itemBorderOffset away from the terrain edges, measured from the
             // terrain's world position.
             itemPosition.x = Random.Range(mapPos.x + itemBorderOffset, mapPos.x + xSize - itemBorderOffset);
-            itemPosition.z = Random.Range(mapPos.z + itemBorderOffset, mapPos.z + zSize - itemBorderOffset - 5 * (CoinCountInFile - 1));
+            itemPosition.z = Random.Range(mapPos.z + itemBorderOffset, mapPos.z + zSize - itemBorderOffset - 5 * (coinCountInColumn - 1));
             // SampleHeight is terrain-relative, so the terrain's y is added, plus half itemSize to
             // sit above the ground.
             itemPosition.y = map.GetComponent<Terrain>().SampleHeight(itemPosition) + mapPos.y + itemSize / 2;
 
             float posAddToColumn = 0;
 
-            for (int j = 0; j < CoinCountInFile; j++)
+            for (int j = 0; j < coinCountInColumn; j++)
             {
                 Vector3 coinPosition = itemPosition + new Vector3(0, 0, posAddToColumn);
                 coinPosition.y = map.GetComponent<Terrain>().SampleHeight(coinPosition) + mapPos.y + itemSize / 2;
