@@ -72,7 +72,7 @@ public class BoosterUI : MonoBehaviour
     /// Maps press time to 0–6 segments in 0.2 s steps above 0.5 s. For example, 1.0 s gives 3, and
     /// 1.5 s or more gives 6.
     /// </summary>
-    private int ConvertToCorrectValuable(float _driftPressTime)
+    private int ConvertToSegmentCount(float _driftPressTime)
     {
         if(_driftPressTime >= 1.5f)
         {
@@ -107,11 +107,11 @@ public class BoosterUI : MonoBehaviour
 
         float value = 0f;
 
-        int convertValue = ConvertToCorrectValuable(driftTime);
+        int segmentCount = ConvertToSegmentCount(driftTime);
         if(perSegment)
         {
             // For example, 3 segments give 0.5.
-            value = (float)convertValue / 6f; // par segment
+            value = (float)segmentCount / 6f; // par segment
         }
         else
         {
