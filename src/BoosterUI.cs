@@ -111,7 +111,7 @@ public class BoosterUI : MonoBehaviour
         if(perSegment)
         {
             // For example, 3 segments give 0.5.
-            value = (float)segmentCount / 6f; // par segment
+            value = segmentCount / 6f; // par segment
         }
         else
         {
@@ -262,9 +262,8 @@ public class BoosterUI : MonoBehaviour
 
             if (boostWheele != null)
             {
-                var rt = boostWheele.rectTransform;
                 // Spins clockwise at rotationSpeed degrees per second, 200 by default.
-                rt.rotation *= Quaternion.Euler(0f, 0f, -rotationSpeed * Time.deltaTime);
+                boostWheele.rectTransform.rotation *= Quaternion.Euler(0f, 0f, -rotationSpeed * Time.deltaTime);
 
             }
 
