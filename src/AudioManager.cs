@@ -55,7 +55,7 @@ public class AudioManager : MonoBehaviour
         // The music started before is replaced.
         if (musicEventInstance.isValid())
         {
-            musicEventInstance.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
+            musicEventInstance.stop(STOP_MODE.ALLOWFADEOUT);
             musicEventInstance.release();
         }
         musicEventInstance = RuntimeManager.CreateInstance(musicEventReference);

@@ -72,7 +72,7 @@ public class GameData : NetworkBehaviour
         ui.SetActive(false);
     }
 
-    private void OnAllPlayersReady(string sceneName, UnityEngine.SceneManagement.LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
+    private void OnAllPlayersReady(string sceneName, LoadSceneMode loadSceneMode, List<ulong> clientsCompleted, List<ulong> clientsTimedOut)
     {
         // Sent to every client once the scene load completes. Clients listed as timed out are not
         // treated differently.

@@ -275,7 +275,7 @@ public class GamemodeManager : NetworkBehaviour
         {
             // Needs at least one object tagged "Music". It is stopped before the victory music
             // starts so the two do not overlap.
-            GameObject.FindGameObjectsWithTag("Music")[0].GetComponent<FMODUnity.StudioEventEmitter>().Stop();
+            GameObject.FindGameObjectsWithTag("Music")[0].GetComponent<StudioEventEmitter>().Stop();
             AudioManager.instance.InitializeMusic(victorySound);
         }
         

@@ -26,7 +26,7 @@ public class SteamLobby : MonoBehaviour
     /// Static, so other scripts can read it without a reference to this component. It stays null
     /// until a lobby has been entered.
     /// </summary>
-    [HideInInspector] public static Steamworks.Data.Lobby? currentLobby;
+    [HideInInspector] public static Lobby? currentLobby;
 
     void Start()
     {
