@@ -90,11 +90,10 @@ public class CharacterSpawner : NetworkBehaviour
                 // lists must be in the same order.
                 foreach (var friend in lobby.Members)
                 {
-                    var tempFriend = friend;
                     if (nb == index)
                     {
-                        myCharacter.GetComponent<CarData>().SetCarDataFriendClientRpc(tempFriend.Id.Value);
-                        Debug.Log(tempFriend.Name);
+                        myCharacter.GetComponent<CarData>().SetCarDataFriendClientRpc(friend.Id.Value);
+                        Debug.Log(friend.Name);
                     }
                     nb += 1;
                 }

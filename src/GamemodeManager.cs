@@ -285,9 +285,8 @@ public class GamemodeManager : NetworkBehaviour
             _carData.transform.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         }
         else
-        {           foreach (var data in FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList())
+        {           foreach (var car in FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList())
             {
-                CarData car = data;
                 car.transform.GetComponent<CarController>().enabled = false;
                 car.transform.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
             }
