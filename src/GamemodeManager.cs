@@ -126,17 +126,17 @@ public class GamemodeManager : NetworkBehaviour
         // through the network spawn.
         if (IsServer)
         {
-            GameObject BattlePrefab = Instantiate(battleModePrefab);
+            GameObject battleMode = Instantiate(battleModePrefab);
 
-            NetworkObject netObj = BattlePrefab.GetComponent<NetworkObject>();
+            NetworkObject netObj = battleMode.GetComponent<NetworkObject>();
             // Spawns the root NetworkObject if there is one, otherwise the first one among the
             // children. Spawn(false) passes destroyWithScene = false, so a scene change does not
             // despawn it.
             if (netObj != null && !netObj.IsSpawned && IsServer)
                 netObj.Spawn(false);
-            else if (BattlePrefab.GetComponentInChildren<NetworkObject>() != null && IsServer)
+            else if (battleMode.GetComponentInChildren<NetworkObject>() != null && IsServer)
             {
-                NetworkObject netobj = BattlePrefab.GetComponentInChildren<NetworkObject>();
+                NetworkObject netobj = battleMode.GetComponentInChildren<NetworkObject>();
                 if (!netobj.IsSpawned && IsServer)
                     netobj.Spawn(false);
             }
