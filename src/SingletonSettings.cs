@@ -27,9 +27,9 @@ public class SingletonSettings : MonoBehaviour
     {
         uiSounds = _uiSounds;
     }
-    public void SetGameplaySound(float _soundEffectd)
+    public void SetGameplaySound(float _gameplaySound)
     {
-        GameplaySound = _soundEffectd;
+        GameplaySound = _gameplaySound;
     }
 
     private void Awake()
