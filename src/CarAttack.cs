@@ -73,7 +73,7 @@ public class CarAttack : NetworkBehaviour
         safecooldown -= Time.deltaTime;
         if (explodeCooldown > 0f)
             explodeCooldown -= Time.deltaTime;
-		float cara = float.MaxValue;
+		float nearestDistance = float.MaxValue;
 		GameObject nearestCar = null;
 		foreach (CarAttack target in allPlayers)
         {
@@ -81,9 +81,9 @@ public class CarAttack : NetworkBehaviour
             if (target == null)
                 continue;
             float distance = Vector3.Distance(transform.position, target.transform.position);
-            if (distance < cara)
+            if (distance < nearestDistance)
             {
-                cara = distance;
+                nearestDistance = distance;
                 nearestCar = target.gameObject;
             }
         }
