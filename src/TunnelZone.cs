@@ -8,8 +8,8 @@ using UnityEngine;
 /// </summary>
 public class TunnelZone : NetworkBehaviour
 {
-    private readonly string floweyValleyColorId = "FlowerField";
-    private readonly string floweyValleyTunnelColorId = "FlowerFieldTunnel";
+    private readonly string flowerValleyColorId = "FlowerField";
+    private readonly string flowerValleyTunnelColorId = "FlowerFieldTunnel";
 
     private void Start()
     {
@@ -50,7 +50,7 @@ public class TunnelZone : NetworkBehaviour
             // The car is sent as its NetworkObjectId, which names the same car on every peer.
             SetColorActiveClientRpc(
                 _carNetworkObject.NetworkObjectId,
-                floweyValleyTunnelColorId
+                flowerValleyTunnelColorId
             );
 
             return;
@@ -59,7 +59,7 @@ public class TunnelZone : NetworkBehaviour
         // Offline fallback
         SetColorLocal(
             _carNetworkObject,
-            floweyValleyTunnelColorId
+            flowerValleyTunnelColorId
         );
     }
 
@@ -89,7 +89,7 @@ public class TunnelZone : NetworkBehaviour
 
             SetColorActiveClientRpc(
                 _carNetworkObject.NetworkObjectId,
-                floweyValleyColorId
+                flowerValleyColorId
             );
 
             return;
@@ -98,7 +98,7 @@ public class TunnelZone : NetworkBehaviour
         // Offline fallback
         SetColorLocal(
             _carNetworkObject,
-            floweyValleyColorId
+            flowerValleyColorId
         );
     }
 
