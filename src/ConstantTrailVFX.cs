@@ -162,7 +162,7 @@ public class ConstantTrailVFX : MonoBehaviour, ITrailColorReceiver
             hasPreviousSpawnPositions[i] = true;
 
             // The VFX receives this frame's motion in frameSource's local axes.
-            Vector3 r_frameDeltaLocal = frameSource.InverseTransformVector(currentWorldDelta);
+            Vector3 frameDeltaLocal = frameSource.InverseTransformVector(currentWorldDelta);
 
             if (fxInstances[i] == null)
             {
@@ -203,7 +203,7 @@ public class ConstantTrailVFX : MonoBehaviour, ITrailColorReceiver
             vfx.SetFloat(SmokeMaxSpeedString, smokeMaxSpeed);
             vfx.SetFloat(DebriesSpeedString, debriesSpeed);
 
-            vfx.SetVector3(CarFrameDeltaString, r_frameDeltaLocal);
+            vfx.SetVector3(CarFrameDeltaString, frameDeltaLocal);
             vfx.SetFloat(FollowStrengthString, followStrength);
 
             SendColorToVFX(vfx);
