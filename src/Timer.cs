@@ -22,9 +22,8 @@ public class Timer : MonoBehaviour
         // Update does nothing.
         var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
 
-        foreach (var data in carDataList)
+        foreach (var car in carDataList)
         {
-            CarData car = data;
             if (car.IsOwner)
             {
                 carData = car;
