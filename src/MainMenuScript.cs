@@ -211,7 +211,7 @@ public class MainMenuScript : NetworkBehaviour {
 
         int memberIndex = 0;
         Lobby lobby = currentLobby.Value;
-        foreach (Steamworks.Friend member in lobby.Members) {
+        foreach (Friend member in lobby.Members) {
             if (member.Id.Value == steamId) {
                 if (memberIndex < LobbyManager.Instance.playerSkin.Count) {
                     LobbyManager.Instance.playerSkin[memberIndex] = skinId;
