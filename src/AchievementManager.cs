@@ -269,7 +269,7 @@ public class AchievementManager : MonoBehaviour
 
         // Saved entries are matched to assets by achievementId; a match takes the saved objective
         // and flag but keeps the asset's name and description.
-        foreach (Achievement loaded in UnWarp(wrapper))
+        foreach (Achievement loaded in Unwrap(wrapper))
         {
             bool found = false;
 
@@ -296,7 +296,7 @@ public class AchievementManager : MonoBehaviour
     }
 
     // UnWrap an AchievementWrapper into a list of achievement
-    public List<Achievement> UnWarp(AchievementsWrapper _wrapper)
+    public List<Achievement> Unwrap(AchievementsWrapper _wrapper)
     {
         List<Achievement> unwrapped = new List<Achievement>();
 
