@@ -115,7 +115,7 @@ public class CarData : NetworkBehaviour
             // Once this car finishes, the value is no longer updated.
             m_placement = 0;
 
-            foreach(CarData _carData in FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList())
+            foreach(CarData _carData in FindObjectsByType<CarData>(FindObjectsSortMode.None))
             {
                 if (_carData != this)
                 {
@@ -250,7 +250,7 @@ public class CarData : NetworkBehaviour
         if (NetworkManager.Singleton.IsServer)
         {
             // On parcourt TOUS les objets du réseau
-            var allNetworkObjects = FindObjectsByType<NetworkObject>(FindObjectsSortMode.None).ToList();
+            var allNetworkObjects = FindObjectsByType<NetworkObject>(FindObjectsSortMode.None);
 
             // Every network object except the one carrying GamemodeManager is despawned and
             // destroyed, so the manager is kept through the restart.

@@ -1,4 +1,3 @@
-using System.Linq;
 using Unity.Netcode;
 using UnityEngine;
 using FMODUnity;
@@ -285,7 +284,7 @@ public class GamemodeManager : NetworkBehaviour
             _carData.transform.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
         }
         else
-        {           foreach (var car in FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList())
+        {           foreach (var car in FindObjectsByType<CarData>(FindObjectsSortMode.None))
             {
                 car.transform.GetComponent<CarController>().enabled = false;
                 car.transform.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;

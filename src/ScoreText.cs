@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using System.Linq;
 public class ScoreText : MonoBehaviour
 {
     TMP_Text scoreText;
@@ -15,7 +14,7 @@ public class ScoreText : MonoBehaviour
         // If several CarData are owned, the last one found is used.
         CarData[] all = FindObjectsByType<CarData>(FindObjectsSortMode.None);
 
-        foreach (CarData c in all.ToList())
+        foreach (CarData c in all)
         {
             if (c.IsOwner)
             {

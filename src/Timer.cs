@@ -1,5 +1,4 @@
 using TMPro;
-using System.Linq;
 using UnityEngine;
 using Unity.Netcode;
 
@@ -20,7 +19,7 @@ public class Timer : MonoBehaviour
 
         // Takes the CarData owned by this client. If none exists at Start, carData stays null and
         // Update does nothing.
-        var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
+        var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None);
 
         foreach (var car in carDataList)
         {

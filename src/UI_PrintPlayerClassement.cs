@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using System.Collections.Generic;
-using System.Linq;
 
 /// <summary>
 /// Shows the placement graphic for the local car and plays an animation when the placement changes.
@@ -29,7 +28,7 @@ public class UI_PrintPlayerClassement : MonoBehaviour
         if (m_car == null)
         {
 
-            var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None).ToList();
+            var carDataList = FindObjectsByType<CarData>(FindObjectsSortMode.None);
 
             foreach (var car in carDataList)
             {
